@@ -162,7 +162,7 @@ namespace ClickableTerminal
 			foreach (MenuEntry entry in page.Pinned)
 			{
 				Button button = pinned.Next();
-				bool marked = entry.Marker != PinMarker.None;
+				bool marked = entry.Marker != Marker.None;
 				float seat = button.Text.GetPreferredValues(entry.Label).x
 				    + size * 1.2f + (marked ? room + size * 0.3f : 0f);
 

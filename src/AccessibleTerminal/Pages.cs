@@ -108,7 +108,7 @@ internal class Window
     /// and the blank lines before the first line kept. A label in capitals with a colon at the
     /// start of a line is brightened, and runs of blank lines are cut down to one.
     /// </summary>
-    internal static string Tidy(string text, string title)
+    internal static string Tidy(string text, string title = null)
     {
         List<string> kept = new List<string>();
         string heading = Commands.Normalize(title ?? "");

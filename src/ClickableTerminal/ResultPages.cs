@@ -359,7 +359,7 @@ internal static class ResultPages
             ? name[.. ^4] : name;
     }
 
-    internal static void AddBack(MenuPage page, Terminal terminal, string back)
+    internal static void AddBack(MenuPage page, Terminal terminal, string back = null)
     {
         Space(page);
         page.Entries.Add(new MenuEntry

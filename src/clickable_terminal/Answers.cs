@@ -7,9 +7,9 @@ namespace ClickableTerminal
     internal static class Answers
     {
         // Runs a command and shows what the game answered.
-        internal static void Run(Terminal terminal, string title, string command, bool asks = false)
+        internal static void Run(Terminal terminal, string title, string command, bool ask = false)
         {
-            Show(terminal, title, Commands.Ask(terminal, new[] { command }), asks);
+            Show(terminal, title, Commands.Ask(terminal, new[] { command }), ask);
         }
 
         // Asks before running a command.

@@ -408,7 +408,7 @@ namespace ClickableTerminal
 		{
 			switch (Settings.ShowHiddenMoons.Value)
 			{
-			case ShowHidden.ShowSeen: case ShowHidden.Mystery: return MoonMemory.HasFlownTo(level);
+			case ShowHidden.AfterOrbit: case ShowHidden.Mystery: return MoonMemory.HasFlownTo(level);
 			case ShowHidden.Always: return true;
 			default: return false;
 			}

@@ -1,0 +1,99 @@
+using Xunit;
+
+namespace ClickableTerminal.Tests;
+
+// J3 to J7: the main menu and its status panel, moving around, the pointer, the controller, game text as pages.
+public class MenuTests
+{
+    private static Host.Game AtMenu()
+    {
+        var game = Play.Start();
+        game.Do("help");
+        return game;
+    }
+
+    [Fact]
+    public void MainMenuListsThePagesBesideTheStatusOfTheWorld()
+    {
+        var game = AtMenu();
+        foreach (string entry in new[] { "MOONS", "STORE", "BESTIARY", "STORAGE", "OTHER", "STATUS", "$0 / $130", "3 days", "In orbit", "Experimentation", "$245", "$60" })
+            Play.Shows(game, entry);
+        Play.Hides(game, "MODS");
+    }
+
+    [Fact]
+    public void BackReturnsAlongThePathAndComingBackReopensThePageLeft()
+    {
+        var game = AtMenu();
+        game.Do("click BESTIARY");
+        Play.Shows(game, "> BESTIARY");
+        game.Do("click BACK");
+        Play.Shows(game, "MAIN MENU");
+        game.Do("click STORAGE");
+        game.Do("quit");
+        game.Do("enter");
+        Play.Shows(game, "> STORAGE");
+        game.Do("click MENU");
+        Play.Shows(game, "MAIN MENU");
+    }
+
+    [Fact]
+    public void TheSwitchKeyFlipsToTheGamesOwnScreen()
+    {
+        var game = AtMenu();
+        game.Do("key LeftAlt");
+        Play.Hides(game, "STATUS");
+        Play.Shows(game, "To see the list of moons the autopilot can route to.");
+        game.Do("key LeftAlt");
+        Play.Shows(game, "STATUS");
+    }
+
+    [Fact]
+    public void ThePointerHidesWhenIdleAndTheWheelLeavesTheGameTextWhileAPageIsUp()
+    {
+        var game = AtMenu();
+        game.Do("click OTHER");
+        Assert.DoesNotContain("[pointer hidden]", game.Screen());
+        game.Do("wait 6");
+        Assert.Contains("[pointer hidden]", game.Screen());
+        float bar = game.Terminal.scrollBarVertical.value;
+        game.Do("wheel -2");
+        Assert.Equal(bar, game.Terminal.scrollBarVertical.value);
+    }
+
+    [Fact]
+    public void ThePadStepsToAnEntryAndClicksIt()
+    {
+        var game = AtMenu();
+        game.Do("pad down");
+        game.Do("pad south");
+        Assert.DoesNotContain("MAIN MENU", game.Screen().Split('\n')[0] + game.Screen().Split('\n')[1]);
+        game.Do("pad east");
+        Play.Shows(game, "MAIN MENU");
+    }
+
+    [Fact]
+    public void AQuestionAskedFromOurPageIsAnsweredInAWindowAndDenyGoesBack()
+    {
+        var game = AtMenu();
+        game.Do("click OTHER");
+        game.Do("click EJECT");
+        Play.Shows(game, "EJECT THE CREW?");
+        game.Do("click CANCEL");
+        Play.Hides(game, "EJECT THE CREW?");
+        game.Do("buy shovel");
+        Play.Shows(game, "CONFIRM");
+        game.Do("deny");
+        Play.Shows(game, "OTHER COMMANDS");
+    }
+
+    [Fact]
+    public void AGameTextPageGetsItsOwnPage()
+    {
+        var game = AtMenu();
+        game.Do("simulate vow");
+        Play.Shows(game, "Smooth landing");
+        game.Do("info bracken");
+        Play.Shows(game, "BRACKEN");
+    }
+}

@@ -1,0 +1,90 @@
+using System.Linq;
+using Xunit;
+
+namespace ClickableTerminal.Tests;
+
+// J8 to J19: the vanilla pages, worked as a player works them.
+public class PageTests
+{
+    private static Host.Game AtMenu()
+    {
+        var game = Play.Start();
+        game.Do("help");
+        return game;
+    }
+
+    [Fact]
+    public void MoonsRoutesTheShipToTheMoonPicked()
+    {
+        var game = AtMenu();
+        game.Do("click MOONS");
+        game.Do("click Vow");
+        game.Do("click ROUTE");
+        if (game.Find("CONFIRM") != null) game.Do("click CONFIRM");
+        Assert.Equal("56 Vow", StartOfRound.Instance.currentLevel.PlanetName);
+        Assert.Equal(60, game.Terminal.groupCredits);
+    }
+
+    [Fact]
+    public void ATypedOrderAsksToConfirmAndCharges()
+    {
+        var game = AtMenu();
+        game.Do("buy shovel");
+        Play.Shows(game, "CONFIRM");
+        game.Do("confirm");
+        Assert.Equal(60 - 24, game.Terminal.groupCredits);
+        Assert.Equal(1, game.Terminal.numberOfItemsInDropship);
+        game.Do("buy jetpack");
+        game.Do("confirm");
+        Play.Shows(game, "NOT ENOUGH CREDITS");
+    }
+
+    [Fact]
+    public void EveryDecorationIsOnSaleAfterTheRotation()
+    {
+        var game = AtMenu();
+        game.Terminal.RotateShipDecorSelection();
+        int offered = StartOfRound.Instance.unlockablesList.unlockables.Count(u => u.shopSelectionNode != null && !u.alwaysInStock && !u.hasBeenUnlockedByPlayer);
+        Assert.Equal(offered, game.Terminal.ShipDecorSelection.Count);
+    }
+
+    [Fact]
+    public void StorageTakesAThingOut()
+    {
+        var game = AtMenu();
+        game.Do("click STORAGE");
+        Play.Shows(game, "Record player");
+        game.Do("click Record player");
+        Assert.False(StartOfRound.Instance.unlockablesList.unlockables.First(u => u.unlockableName == "Record player").inStorage);
+    }
+
+    [Fact]
+    public void ScanListsTheScrapInTheShipWithItsTotal()
+    {
+        var game = AtMenu();
+        game.Do("scan");
+        Play.Shows(game, "Cash register");
+        Play.Shows(game, "$245");
+        Play.Hides(game, "Airhorn");
+    }
+
+    [Fact]
+    public void LogsListsTheLogsFoundAndOpensOne()
+    {
+        var game = AtMenu();
+        game.Do("sigurd");
+        Play.Shows(game, "Swing of things");
+        Play.Hides(game, "Shady");
+        game.Do("click Smells here!");
+        Play.Shows(game, "lunch");
+    }
+
+    [Fact]
+    public void BestiaryListsTheScannedCreatures()
+    {
+        var game = AtMenu();
+        game.Do("click BESTIARY");
+        Play.Shows(game, "Snare flea");
+        Play.Hides(game, "Eyeless dog");
+    }
+}

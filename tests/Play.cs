@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using Host;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ClickableTerminal.Tests;
+
+/// <summary>A game started fresh in a folder of its own, as the example host starts it.</summary>
+internal static class Play
+{
+    internal static Game Start(string root = null, params Type[] mods)
+    {
+        root ??= Path.Combine(Path.GetTempPath(), "ClickableTerminalTests", Guid.NewGuid().ToString("N"));
+        BepInEx.Logging.Logger.ToConsole = false;
+        Window.Drop();
+        return Game.Start(root, mods);
+    }
+
+    internal static void Shows(Game game, string words) =>
+        Assert.True(game.Find(words) != null, "The screen should show \"" + words + "\":\n" + game.Screen());
+
+    internal static void Hides(Game game, string words) =>
+        Assert.True(game.Find(words) == null, "The screen should not show \"" + words + "\":\n" + game.Screen());
+}
