@@ -124,10 +124,10 @@ public class Game
     private Transform Pointer() => Resources.FindObjectsOfTypeAll<UnityEngine.UI.RawImage>()
         .First(image => image.gameObject.name == "ClickableTerminalCursor").transform;
 
-    /// <summary>The world point in the middle of the drawn words, the shortest text that holds them first.</summary>
+    /// <summary>The world point in the middle of the drawn words: the shortest text that holds them, the one drawn on top first.</summary>
     public Vector3? Find(string words)
     {
-        foreach (TMP_Text text in Drawn().OrderBy(text => TMP_Text.Plain(text.text).Length))
+        foreach (TMP_Text text in Drawn().Reverse().OrderBy(text => TMP_Text.Plain(text.text).Length))
         {
             string plain = TMP_Text.Plain(text.text);
             int at = plain.IndexOf(words, StringComparison.OrdinalIgnoreCase);

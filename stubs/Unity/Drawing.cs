@@ -224,7 +224,7 @@ namespace UnityEngine.UI
 namespace UnityEngine.UI
 {
     /// <summary>Sizes its rect to the height its text prefers, as the game's terminal content does.</summary>
-    public class ContentSizeFitter : Behaviour
+    public class ContentSizeFitter : MonoBehaviour
     {
         private void LateUpdate()
         {

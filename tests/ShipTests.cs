@@ -1,0 +1,72 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace ClickableTerminal.Tests;
+
+// J16, J17 and J19, and the patches that feed them: the OTHER commands, the ship's controls, the game's own text.
+public class ShipTests
+{
+    private static Host.Game AtMenu()
+    {
+        var game = Play.Start();
+        game.Do("help");
+        return game;
+    }
+
+    [Fact]
+    public void TheLeverWindowLandsTheShip()
+    {
+        var game = AtMenu();
+        game.Do("click LAND");
+        Play.Shows(game, "Land on Experimentation?");
+        game.Do("click LAND");
+        Assert.True(StartOfRound.Instance.shipHasLanded);
+        game.Do("wait 1");
+        Play.Shows(game, "Landed");
+    }
+
+    [Fact]
+    public void TheMonitorOffersATeleporterUntilOneIsBought()
+    {
+        var game = AtMenu();
+        game.Do("click OTHER");
+        game.Do("click MONITOR");
+        Play.Shows(game, "RADAR");
+        game.Do("click TELEPORT");
+        Play.Shows(game, "NO TELEPORTER");
+        game.Terminal.groupCredits = 1000;
+        game.Do("buy teleporter");
+        game.Do("confirm");
+        Assert.Single(Patches.ShipWatch.Teleporters, teleporter => teleporter != null);
+    }
+
+    [Fact]
+    public void TheWheelScrollsTheGamesTextByLines()
+    {
+        var game = Play.Start();
+        game.Do("store");
+        game.Do("key LeftAlt");
+        game.Terminal.scrollBarVertical.value = 1;
+        float step = TerminalMouse.LineStep();
+        try
+        {
+            game.Do("wheel -1");
+            Assert.Equal(1 - step * Settings.ScrollLines.Value, game.Terminal.scrollBarVertical.value, 3);
+        }
+        finally { game.Do("key LeftAlt"); }
+    }
+
+    [Fact]
+    public void MoonsFlownToAreSavedWithTheGame()
+    {
+        var game = Play.Start();
+        Settings.ShowHiddenMoons.Value = ShowHidden.AfterOrbit;
+        game.Do("route embrion");
+        game.Terminal.groupCredits = 1000;
+        game.Do("route embrion");
+        game.Do("confirm");
+        GameNetworkManager.Instance.SaveGame();
+        Assert.Contains("ClickableTerminal_FlownTo=embrion", File.ReadAllText(Path.Combine(game.Root, "saves", "LCSaveFile1.es3.txt")));
+    }
+}
