@@ -5,17 +5,10 @@ namespace ClickableTerminal.Tests;
 // J3 to J7: the main menu and its status panel, moving around, the pointer, the controller, game text as pages.
 public class MenuTests
 {
-    private static Host.Game AtMenu()
-    {
-        var game = Play.Start();
-        game.Do("help");
-        return game;
-    }
-
     [Fact]
     public void MainMenuListsThePagesBesideTheStatusOfTheWorld()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         foreach (string entry in new[] { "MOONS", "STORE", "BESTIARY", "STORAGE", "OTHER", "STATUS", "$0 / $130", "3 days", "In orbit", "Experimentation", "$245", "$60" })
             Play.Shows(game, entry);
         Play.Hides(game, "MODS");
@@ -24,7 +17,7 @@ public class MenuTests
     [Fact]
     public void BackReturnsAlongThePathAndComingBackReopensThePageLeft()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("click BESTIARY");
         Play.Shows(game, "> BESTIARY");
         game.Do("click BACK");
@@ -40,7 +33,7 @@ public class MenuTests
     [Fact]
     public void TheSwitchKeyFlipsToTheGamesOwnScreen()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("key LeftAlt");
         Play.Hides(game, "STATUS");
         Play.Shows(game, "To see the list of moons the autopilot can route to.");
@@ -51,7 +44,7 @@ public class MenuTests
     [Fact]
     public void ThePointerHidesWhenIdleAndTheWheelLeavesTheGameTextWhileAPageIsUp()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("click OTHER");
         Assert.DoesNotContain("[pointer hidden]", game.Screen());
         game.Do("wait 6");
@@ -64,7 +57,7 @@ public class MenuTests
     [Fact]
     public void ThePadStepsToAnEntryAndClicksIt()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("pad down");
         game.Do("pad south");
         Assert.DoesNotContain("MAIN MENU", game.Screen().Split('\n')[0] + game.Screen().Split('\n')[1]);
@@ -75,7 +68,7 @@ public class MenuTests
     [Fact]
     public void AQuestionAskedFromOurPageIsAnsweredInAWindowAndDenyGoesBack()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("click OTHER");
         game.Do("click EJECT");
         Play.Shows(game, "EJECT THE CREW?");
@@ -90,7 +83,7 @@ public class MenuTests
     [Fact]
     public void AGameTextPageGetsItsOwnPage()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("simulate vow");
         Play.Shows(game, "Smooth landing");
         game.Do("info bracken");

@@ -6,17 +6,10 @@ namespace ClickableTerminal.Tests;
 // J8 to J19: the vanilla pages, worked as a player works them.
 public class PageTests
 {
-    private static Host.Game AtMenu()
-    {
-        var game = Play.Start();
-        game.Do("help");
-        return game;
-    }
-
     [Fact]
     public void MoonsRoutesTheShipToTheMoonPicked()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("click MOONS");
         game.Do("click Vow");
         game.Do("click ROUTE");
@@ -28,7 +21,7 @@ public class PageTests
     [Fact]
     public void ATypedOrderAsksToConfirmAndCharges()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("buy shovel");
         Play.Shows(game, "CONFIRM");
         game.Do("confirm");
@@ -42,7 +35,7 @@ public class PageTests
     [Fact]
     public void EveryDecorationIsOnSaleAfterTheRotation()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Terminal.RotateShipDecorSelection();
         int offered = StartOfRound.Instance.unlockablesList.unlockables.Count(u => u.shopSelectionNode != null && !u.alwaysInStock && !u.hasBeenUnlockedByPlayer);
         Assert.Equal(offered, game.Terminal.ShipDecorSelection.Count);
@@ -51,7 +44,7 @@ public class PageTests
     [Fact]
     public void StorageTakesAThingOut()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("click STORAGE");
         Play.Shows(game, "Record player");
         game.Do("click Record player");
@@ -61,7 +54,7 @@ public class PageTests
     [Fact]
     public void ScanListsTheScrapInTheShipWithItsTotal()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("scan");
         Play.Shows(game, "Cash register");
         Play.Shows(game, "$245");
@@ -71,7 +64,7 @@ public class PageTests
     [Fact]
     public void LogsListsTheLogsFoundAndOpensOne()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("sigurd");
         Play.Shows(game, "Swing of things");
         Play.Hides(game, "Shady");
@@ -82,7 +75,7 @@ public class PageTests
     [Fact]
     public void BestiaryListsTheScannedCreatures()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("click BESTIARY");
         Play.Shows(game, "Snare flea");
         Play.Hides(game, "Eyeless dog");

@@ -18,6 +18,14 @@ internal static class Play
         return Game.Start(root, mods);
     }
 
+    /// <summary>A fresh game with the main menu up.</summary>
+    internal static Game AtMenu()
+    {
+        var game = Start();
+        game.Do("help");
+        return game;
+    }
+
     internal static void Shows(Game game, string words) =>
         Assert.True(game.Find(words) != null, "The screen should show \"" + words + "\":\n" + game.Screen());
 

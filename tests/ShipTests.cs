@@ -7,17 +7,10 @@ namespace ClickableTerminal.Tests;
 // J16, J17 and J19, and the patches that feed them: the OTHER commands, the ship's controls, the game's own text.
 public class ShipTests
 {
-    private static Host.Game AtMenu()
-    {
-        var game = Play.Start();
-        game.Do("help");
-        return game;
-    }
-
     [Fact]
     public void TheLeverWindowLandsTheShip()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("click LAND");
         Play.Shows(game, "Land on Experimentation?");
         game.Do("click LAND");
@@ -29,7 +22,7 @@ public class ShipTests
     [Fact]
     public void TheMonitorOffersATeleporterUntilOneIsBought()
     {
-        var game = AtMenu();
+        var game = Play.AtMenu();
         game.Do("click OTHER");
         game.Do("click MONITOR");
         Play.Shows(game, "RADAR");

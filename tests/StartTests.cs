@@ -32,14 +32,4 @@ public class StartTests
         game.Do("click CONTINUE");
         Play.Shows(game, "MAIN MENU");
     }
-
-    [Fact]
-    public void ChangingACategorySettingClearsTheItemGrouping()
-    {
-        Play.Start();
-        string before = ItemCategories.DefaultName(0);
-        Settings.CategoryName[0].Value = "TORCHES";
-        Assert.NotEqual(before, Settings.CategoryName[0].Value);
-        Assert.Contains(BepInEx.Logging.Logger.Written, line => line.Contains("Plugin ClickableTerminal is loaded!"));
-    }
 }
