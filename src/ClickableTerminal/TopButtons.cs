@@ -13,6 +13,8 @@ internal class TopButtons
 {
     internal readonly HotSpot Back = new(), Menu = new(), Smaller = new(), Bigger = new(), Continue = new();
 
+    // In the order a point is tested against them.
+    private readonly HotSpot[] all;
     private readonly RectTransform frame;
     private readonly TMP_Text like;
     private readonly Dictionary<HotSpot, (Image box, RectTransform outline, TextMeshProUGUI label)> drawn = new();
@@ -21,6 +23,7 @@ internal class TopButtons
     {
         this.frame = frame;
         like = text;
+        all = new[] { Back, Menu, Smaller, Bigger, Continue };
         foreach (HotSpot spot in new[] { Bigger, Smaller, Menu, Back, Continue })
         {
             Image box = Ui.NewBox("ClickableTerminalButton", frame);
@@ -65,7 +68,7 @@ internal class TopButtons
     /// <summary>The button shown under a world point, if any.</summary>
     internal HotSpot At(Vector3 world)
     {
-        foreach (HotSpot spot in new[] { Back, Menu, Smaller, Bigger, Continue })
+        foreach (HotSpot spot in all)
             if (Under(spot, world)) return spot;
         return null;
     }
@@ -77,7 +80,7 @@ internal class TopButtons
     /// <summary>The shown buttons, for the steering, in the top zone.</summary>
     internal void Targets(RectTransform frame, Steering steering)
     {
-        foreach (HotSpot spot in new[] { Continue, Back, Menu, Smaller, Bigger })
+        foreach (HotSpot spot in all)
             if (spot.Space.gameObject.activeInHierarchy) steering.Add(frame, spot.Space, default(Zone));
     }
 }
