@@ -15,6 +15,7 @@ internal static class Play
         root ??= Path.Combine(Path.GetTempPath(), "ClickableTerminalTests", Guid.NewGuid().ToString("N"));
         BepInEx.Logging.Logger.ToConsole = false;
         Window.Drop();
+        Patches.ShipWatch.ScrapMoved = true;      // the plugin's statics outlive a test's world
         return Game.Start(root, mods);
     }
 

@@ -62,4 +62,37 @@ public class ShipTests
         GameNetworkManager.Instance.SaveGame();
         Assert.Contains("ClickableTerminal_FlownTo=embrion", File.ReadAllText(Path.Combine(game.Root, "saves", "LCSaveFile1.es3.txt")));
     }
+
+    [Fact]
+    public void TheMouseMovesThePointerNotTheCamera()
+    {
+        var game = Play.AtMenu();
+        game.Do("click MOONS");
+        Assert.Equal(UnityEngine.Vector2.zero, GameNetworkManager.Instance.localPlayerController.LookedBy);
+    }
+
+    [Fact]
+    public void ScrapTakenOutOfTheShipIsCountedAtOnce()
+    {
+        var game = Play.AtMenu();
+        GrabbableObject register = UnityEngine.Object.FindObjectsOfType<GrabbableObject>().First(item => item.name == "Cash register");
+        GameNetworkManager.Instance.localPlayerController.SetItemInElevator(false, false, register);
+        game.Do("wait 1");
+        Play.Shows(game, "$" + (245 - register.scrapValue));
+    }
+
+    [Fact]
+    public void EnterSendsTheTypedMessageOfTheTransmitWindow()
+    {
+        var game = Play.AtMenu();
+        game.Terminal.groupCredits = 1000;
+        game.Do("buy signal");
+        game.Do("confirm");
+        game.Do("click MENU");
+        game.Do("click OTHER");
+        game.Do("click TRANSMIT");
+        game.Do("hello crew, come back");
+        Assert.Equal("hello crew", UnityEngine.Object.FindObjectOfType<SignalTranslator>().LastMessage);
+        Play.Shows(game, "Transmitted message.");
+    }
 }
