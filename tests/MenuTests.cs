@@ -89,4 +89,51 @@ public class MenuTests
         game.Do("info bracken");
         Play.Shows(game, "BRACKEN");
     }
+
+    [Fact]
+    public void ALongListScrollsByWheelAndScrollbarAndItsTextSizeChanges()
+    {
+        var game = Play.AtMenu();
+        var bolt = UnityEngine.ScriptableObject.CreateInstance<Item>();
+        bolt.itemName = "Bolt";
+        bolt.isScrap = true;
+        bolt.minValue = 1;
+        for (int value = 1; value <= 40; value++)
+        {
+            var scrap = new UnityEngine.GameObject("Bolt").AddComponent<GrabbableObject>();
+            scrap.itemProperties = bolt;
+            scrap.scrapValue = value;
+            scrap.isInShipRoom = scrap.isInElevator = true;
+        }
+        game.Do("scan");
+        Play.Shows(game, "1-18 / 43");
+        game.Do("wheel -2");
+        Play.Shows(game, "5-22 / 43");
+        game.Do("drag -150");
+        Play.Shows(game, "19-36 / 43");
+        game.Do("click +");
+        Play.Shows(game, "1-17 / 43");
+        game.Do("click -");
+        Play.Shows(game, "1-18 / 43");
+    }
+
+    [Fact]
+    public void RightClickOnAStoreRowOpensItsInfo()
+    {
+        var game = Play.AtMenu();
+        game.Do("click STORE");
+        game.Do("right Pro-flashlight");
+        Play.Shows(game, "PRO-FLASHLIGHT");
+    }
+
+    [Fact]
+    public void APlayStationPadNamesItsButtonsAndItsShouldersSwitchTheSections()
+    {
+        var game = Play.AtMenu();
+        game.Do("click STORE");
+        UnityEngine.InputSystem.Gamepad.Connect(new UnityEngine.InputSystem.DualShock.DualShockGamepad());
+        game.Do("pad rb");
+        Play.Shows(game, "MELEE  -");
+        Play.Shows(game, "Cross: select  Square: info");
+    }
 }

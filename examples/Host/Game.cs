@@ -48,6 +48,7 @@ public class Game
         {
             case "click": Click(rest, Mouse.current.leftButton); break;
             case "right": Click(rest, Mouse.current.rightButton); break;
+            case "drag": Drag(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
             case "wheel":
                 int notches = int.Parse(rest);
                 for (int i = 0; i < Math.Abs(notches); i++) { Mouse.current.scroll.SetValue(new Vector2(0, notches > 0 ? 120 : -120)); Frames.Run(1); Frames.Run(10); }
@@ -105,7 +106,26 @@ public class Game
     /// <summary>Moves the mouse until the pointer is over the drawn words, then presses the button.</summary>
     public void Click(string words, ButtonControl button)
     {
-        Vector3 target = Find(words) ?? throw new InvalidOperationException("Nothing on the screen reads \"" + words + "\":\n" + Screen());
+        MoveTo(Find(words) ?? throw new InvalidOperationException("Nothing on the screen reads \"" + words + "\":\n" + Screen()));
+        Press(button);
+    }
+
+    /// <summary>Moves the pointer onto the scrollbar shown last, holds the left button, moves the mouse by dy and lets go.</summary>
+    public void Drag(float dy)
+    {
+        RectTransform thumb = Resources.FindObjectsOfTypeAll<UnityEngine.UI.Image>().LastOrDefault(image => image.name == "Thumb"
+            && image.gameObject.activeInHierarchy)?.rectTransform ?? throw new InvalidOperationException("No scrollbar is shown.");
+        Vector3 start = thumb.TransformPoint(thumb.rect.center);
+        MoveTo(start);
+        Mouse.current.leftButton.SetValue(1);
+        Frames.Run(1);
+        MoveTo(start + new Vector3(0, dy));
+        Mouse.current.leftButton.SetValue(0);
+        Frames.Run(2);
+    }
+
+    private void MoveTo(Vector3 target)
+    {
         Transform pointer = Pointer();
         float ratio = 1f;
         for (int step = 0; step < 12; step++)
@@ -117,8 +137,8 @@ public class Game
             Frames.Run(1);
             Vector3 moved = pointer.position - before;
             if (Math.Abs(off.x) > 1 && Math.Abs(moved.x) > 0.01f) ratio = Math.Max(0.05f, ratio * moved.x / off.x);
+            else if (Math.Abs(off.y) > 1 && Math.Abs(moved.y) > 0.01f) ratio = Math.Max(0.05f, ratio * moved.y / off.y);
         }
-        Press(button);
     }
 
     private Transform Pointer() => Resources.FindObjectsOfTypeAll<UnityEngine.UI.RawImage>()

@@ -187,8 +187,8 @@ namespace TMPro
         public event Action<string> onValueChanged;
         public event Action<string> onSubmit;
 
-        // Enter on the focused field submits what it holds.
-        private void Update()
+        // Enter on the focused field submits what it holds, once the frame's scripts have seen the key.
+        private void LateUpdate()
         {
             var keys = UnityEngine.InputSystem.Keyboard.current;
             if (isFocused && interactable && keys != null && (keys.enterKey.wasPressedThisFrame || keys.numpadEnterKey.wasPressedThisFrame))
