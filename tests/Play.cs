@@ -15,7 +15,9 @@ internal static class Play
         root ??= Path.Combine(Path.GetTempPath(), "ClickableTerminalTests", Guid.NewGuid().ToString("N"));
         BepInEx.Logging.Logger.ToConsole = false;
         Window.Drop();
-        Patches.ShipWatch.ScrapMoved = true;      // the plugin's statics outlive a test's world
+        // The plugin's statics outlive a test's world: the last game's lobby is left and its scrap counted anew.
+        GameNetworkManager.Instance?.Disconnect();
+        Patches.ShipWatch.ScrapMoved = true;
         return Game.Start(root, mods);
     }
 

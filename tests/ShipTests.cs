@@ -17,6 +17,7 @@ public class ShipTests
         Assert.True(StartOfRound.Instance.shipHasLanded);
         game.Do("wait 1");
         Play.Shows(game, "Landed");
+        Play.Shows(game, "6:00 AM");
     }
 
     [Fact]

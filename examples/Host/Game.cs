@@ -145,9 +145,15 @@ public class Game
         .First(image => image.gameObject.name == "ClickableTerminalCursor").transform;
 
     /// <summary>The world point in the middle of the drawn words: the shortest text that holds them, the one drawn on top first.</summary>
+    /// <remarks>"WORDS #N" is the Nth text that holds them, in the order the screen lists them.</remarks>
     public Vector3? Find(string words)
     {
-        foreach (TMP_Text text in Drawn().Reverse().OrderBy(text => TMP_Text.Plain(text.text).Length))
+        var numbered = System.Text.RegularExpressions.Regex.Match(words, @"^(.+) #(\d+)$");
+        words = numbered.Success ? numbered.Groups[1].Value : words;
+        IEnumerable<TMP_Text> texts = numbered.Success
+            ? Listed().Where(text => TMP_Text.Plain(text.text).Contains(words, StringComparison.OrdinalIgnoreCase)).Skip(int.Parse(numbered.Groups[2].Value) - 1).Take(1)
+            : Drawn().Reverse().OrderBy(text => TMP_Text.Plain(text.text).Length);
+        foreach (TMP_Text text in texts)
         {
             string plain = TMP_Text.Plain(text.text);
             int at = plain.IndexOf(words, StringComparison.OrdinalIgnoreCase);
@@ -172,12 +178,14 @@ public class Game
     public string Screen()
     {
         var shown = new StringBuilder();
-        foreach (TMP_Text text in Drawn().OrderByDescending(text => Math.Round(Top(text).y / 4)).ThenBy(text => Top(text).x))
+        foreach (TMP_Text text in Listed())
             shown.Append(TMP_Text.Plain(text.text).Trim().Replace("\n", "\n    ")).Append('\n');
         Transform pointer = Pointer();
         shown.Append(pointer.gameObject.activeInHierarchy ? $"[pointer at {pointer.position}]" : "[pointer hidden]");
         return shown.ToString();
     }
+
+    private IEnumerable<TMP_Text> Listed() => Drawn().OrderByDescending(text => Math.Round(Top(text).y / 4)).ThenBy(text => Top(text).x);
 
     private static Vector3 Top(TMP_Text text) => text.rectTransform.TransformPoint(new Vector3(text.rectTransform.rect.xMin, text.rectTransform.rect.yMax));
 }
