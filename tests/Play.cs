@@ -18,6 +18,7 @@ internal static class Play
         // The plugin's statics outlive a test's world: the last game's lobby is left and its scrap counted anew.
         GameNetworkManager.Instance?.Disconnect();
         Patches.ShipWatch.ScrapMoved = true;
+        typeof(StorePage).GetField("open", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         return Game.Start(root, mods);
     }
 
