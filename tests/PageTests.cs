@@ -80,4 +80,54 @@ public class PageTests
         Play.Shows(game, "Snare flea");
         Play.Hides(game, "Eyeless dog");
     }
+
+    [Fact]
+    public void ABestiaryRowOpensItsFileAndClearsItsNewMark()
+    {
+        var game = Play.AtMenu();
+        game.Do("click BESTIARY");
+        Play.Shows(game, "NEW");
+        game.Do("click Bracken");
+        Play.Shows(game, "Sigurd's danger level: 90%");
+        game.Do("click X");
+        Play.Hides(game, "NEW");
+    }
+
+    [Fact]
+    public void TheBestiaryListsEveryFileOrSaysNothingIsScanned()
+    {
+        var game = Play.AtMenu();
+        Settings.ShowAllCreatures.Value = true;
+        game.Do("click BESTIARY");
+        Play.Shows(game, "Eyeless dog");
+        Settings.ShowAllCreatures.Value = false;
+        game.Terminal.scannedEnemyIDs.Clear();
+        game.Do("click MENU");
+        game.Do("click BESTIARY");
+        Play.Shows(game, "No data collected on wildlife.");
+    }
+
+    [Fact]
+    public void ScanOnAMoonListsTheScrapStillOutside()
+    {
+        var game = Play.AtMenu();
+        game.Do("click LAND");
+        game.Do("click LAND");
+        game.Do("scan");
+        Play.Shows(game, "Airhorn");
+        Play.Hides(game, "Cash register");
+    }
+
+    [Fact]
+    public void TheClockShowsTheMoonsTimeOfDayAndNothingInOrbit()
+    {
+        Play.Start();
+        Assert.Null(StatusPanel.Clock());
+        StartOfRound.Instance.inShipPhase = false;
+        foreach (var (time, shown) in new[] { (0f, "6:00 AM"), (1f / 3, "12:00 PM"), (0.5f, "3:00 PM"), (1f, "12:00 AM") })
+        {
+            TimeOfDay.Instance.normalizedTimeOfDay = time;
+            Assert.Equal(shown, StatusPanel.Clock());
+        }
+    }
 }

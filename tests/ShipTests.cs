@@ -96,4 +96,81 @@ public class ShipTests
         Assert.Equal("hello crew", UnityEngine.Object.FindObjectOfType<SignalTranslator>().LastMessage);
         Play.Shows(game, "Transmitted message.");
     }
+
+    [Fact]
+    public void TheScreenIsDrawnSharpZoomedOntoAndKeptOnAsSet()
+    {
+        var game = Play.Start();
+        Settings.ZoomToScreen.Value = true;
+        Settings.ScreenAlwaysOn.Value = true;
+        game.Do("wait 2");
+        UnityEngine.Camera camera = GameNetworkManager.Instance.localPlayerController.gameplayCamera;
+        Assert.Equal(UnityEngine.Screen.height, camera.targetTexture.height);
+        Assert.InRange(camera.fieldOfView, 15, 40);
+        game.Do("quit");
+        Assert.True(game.Terminal.terminalUIScreen.gameObject.activeSelf);
+        Assert.True(game.Terminal.terminalLight.enabled);
+    }
+
+    [Fact]
+    public void TheMonitorSwitchesWhoItWatchesPingsABoosterAndSendsACodeTyped()
+    {
+        var game = Play.AtMenu();
+        game.Do("click OTHER");
+        game.Do("click MONITOR");
+        game.Do("click >");
+        Play.Shows(game, "Bravo");
+        game.Do("click PING");
+        Assert.Equal(1, UnityEngine.Object.FindObjectOfType<RadarBoosterItem>().Pings);
+        game.Do("c3");
+        Assert.True(UnityEngine.Object.FindObjectOfType<TerminalAccessibleObject>().isDoorOpen);
+        game.Do("click MAP: OFF");
+        Play.Shows(game, "MAP: ON");
+    }
+
+    [Fact]
+    public void TheShipControlsTeleportAndSwitchTheLightsAndDoors()
+    {
+        var game = Play.AtMenu();
+        game.Terminal.groupCredits = 1000;
+        game.Do("buy teleporter");
+        game.Do("confirm");
+        game.Do("click MENU");
+        game.Do("click TELEPORT");
+        Assert.Equal(1, UnityEngine.Object.FindObjectOfType<ShipTeleporter>().Teleports);
+        game.Do("wait 1");
+        Play.Shows(game, "CHARGING");
+        bool lights = StartOfRound.Instance.shipRoomLights.areLightsOn;
+        game.Do("click LIGHTS");
+        Assert.NotEqual(lights, StartOfRound.Instance.shipRoomLights.areLightsOn);
+        game.Do("click LAND");
+        game.Do("click LAND");
+        bool closed = StartOfRound.Instance.hangarDoorsClosed;
+        game.Do("click DOORS");
+        Assert.NotEqual(closed, StartOfRound.Instance.hangarDoorsClosed);
+    }
+
+    [Fact]
+    public void MonsterScanTellsAsMuchAsItsSettingSays()
+    {
+        var game = Play.AtMenu();
+        game.Do("click LAND");
+        game.Do("click LAND");
+        game.Do("click OTHER");
+        game.Do("click MONSTER SCAN");
+        Play.Shows(game, "Hoarding bug");
+        Play.Hides(game, "INSIDE");
+        Settings.Monsters.Value = MonsterDetail.Places;
+        game.Do("click BACK");
+        game.Do("click MONSTER SCAN");
+        Play.Shows(game, "OUTSIDE");
+        Settings.Monsters.Value = MonsterDetail.Count;
+        game.Do("click BACK");
+        game.Do("click MONSTER SCAN");
+        Play.Shows(game, "2 creatures alive on this moon.");
+        Play.Hides(game, "Hoarding bug");
+        Settings.Monsters.Value = MonsterDetail.Off;
+        game.Do("click BACK");
+        Play.Hides(game, "MONSTER SCAN");
+    }
 }

@@ -77,6 +77,14 @@ public class Terminal : MonoBehaviour
         LoadNewNode(terminalNodes.specialNodes[usedTerminalThisSession ? 13 : 1]);
         usedTerminalThisSession = true;
         screenText.ActivateInputField();
+        Screen(true);
+    }
+
+    // The screen and its light are on while someone uses the terminal.
+    private void Screen(bool on)
+    {
+        if (terminalUIScreen != null) terminalUIScreen.gameObject.SetActive(on);
+        if (terminalLight != null) terminalLight.enabled = on;
     }
 
     public void QuitTerminal(bool syncTerminalInUse = true)
@@ -85,6 +93,7 @@ public class Terminal : MonoBehaviour
         PlayerControllerB player = GameNetworkManager.Instance?.localPlayerController;
         if (player != null) player.inTerminalMenu = false;
         screenText.DeactivateInputField();
+        Screen(false);
     }
 
     public IEnumerator forceScrollbarUp()

@@ -26,6 +26,7 @@ public static class World
         GameNetworkManager.Instance = network;
         var player = new GameObject("Player").AddComponent<PlayerControllerB>();
         player.gameplayCamera = new GameObject("MainCamera").AddComponent<Camera>();
+        player.gameplayCamera.transform.position = new Vector3(0, 0, -1500);   // the player stands before the screen
         network.localPlayerController = player;
         HUDManager.Instance = new GameObject("HUDManager").AddComponent<HUDManager>();
         HUDManager.Instance.playerScreenTexture = new GameObject("PlayerScreen", typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>();
