@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using BepInEx;
 using BepInEx.Bootstrap;
@@ -27,7 +28,7 @@ public class Game
     {
         Frames.Reset();
         Chainloader.Reset();
-        new Harmony("host").UnpatchAll(ClickableTerminal.Plugin.modGUID);
+        new Harmony("host").UnpatchAll();
         Paths.SetGameRoot(root);
         ES3.Folder = Path.Combine(root, "saves");
         UnityEngine.InputSystem.InputSystem.AddDesktop();
@@ -38,6 +39,11 @@ public class Game
         Frames.Run(3);
         return game;
     }
+
+    /// <summary>The stand-in of another mod, by its name, GUID or class name (see stubs/Mods).</summary>
+    public static Type Mod(string name) => typeof(StandIns.Words).Assembly.GetTypes().FirstOrDefault(type => type.GetCustomAttribute<BepInPlugin>() is BepInPlugin plugin
+        && new[] { plugin.Name, plugin.GUID, type.Name }.Any(each => string.Equals(each, name, StringComparison.OrdinalIgnoreCase)))
+        ?? throw new ArgumentException("No stand-in for the mod " + name);
 
     /// <summary>Does what one line says, as the player would.</summary>
     public void Do(string line)

@@ -4,10 +4,13 @@ using System.Linq;
 using Host;
 
 // The example host: the game folder (BepInEx/config and BepInEx/plugins under it) is the first argument, or a new
-// folder in the temp directory. Each line typed is what the player does; after each, the terminal's screen is printed.
-string root = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "ClickableTerminalGame");
+// folder in the temp directory; `--mods A,B` installs the other mods' stand-ins named. Each line typed is what the
+// player does; after each, the terminal's screen is printed.
+string root = args.Length > 0 && !args[0].StartsWith("--") ? args[0] : Path.Combine(Path.GetTempPath(), "ClickableTerminalGame");
 BepInEx.Logging.Logger.ToConsole = args.Contains("--log");
-Game game = Game.Start(root);
+int mods = Array.IndexOf(args, "--mods");
+Type[] installed = mods >= 0 && mods + 1 < args.Length ? args[mods + 1].Split(',').Select(Game.Mod).ToArray() : new Type[0];
+Game game = Game.Start(root, installed);
 Console.WriteLine(game.Screen());
 for (string line; (line = Console.ReadLine()) != null;)
 {

@@ -290,6 +290,7 @@ public class StartOfRound : NetworkBehaviour
     public bool shipIsLeaving;
     public bool travellingToNewLevel;
     public bool hangarDoorsClosed = true;
+    public int randomMapSeed = 4242;
     public float companyBuyingRate = 0.3f;
     public ManualCameraRenderer mapScreen;
     public UnlockablesList unlockablesList;

@@ -1,0 +1,61 @@
+// Shared by the other mods' stand-ins: how each puts its words into the terminal, as those mods do with a Harmony patch.
+// A word gets a keyword and a node; when the node loads, its text is written from what was typed and the world.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BepInEx;
+using HarmonyLib;
+using UnityEngine;
+
+namespace StandIns
+{
+    [HarmonyPatch]
+    public static class Words
+    {
+        private static readonly Dictionary<TerminalNode, Func<string, string>> Answers = new Dictionary<TerminalNode, Func<string, string>>();
+        private static readonly List<KeyValuePair<BaseUnityPlugin, Action<Terminal>>> Adders = new List<KeyValuePair<BaseUnityPlugin, Action<Terminal>>>();
+
+        /// <summary>Runs add on each terminal that starts while the plugin is loaded.</summary>
+        public static void OnTerminal(BaseUnityPlugin plugin, Action<Terminal> add)
+        {
+            Adders.RemoveAll(pair => pair.Key == null);
+            if (!Harmony.HasAnyPatches("standins.words")) new Harmony("standins.words").CreateClassProcessor(typeof(Words)).Patch();
+            Adders.Add(new KeyValuePair<BaseUnityPlugin, Action<Terminal>>(plugin, add));
+        }
+
+        /// <summary>A word of the terminal whose answer is written by answer from the whole line typed.</summary>
+        public static TerminalNode Add(Terminal terminal, string word, Func<string, string> answer)
+        {
+            var node = ScriptableObject.CreateInstance<TerminalNode>();
+            node.name = word + "Answer";
+            var keyword = ScriptableObject.CreateInstance<TerminalKeyword>();
+            keyword.word = word;
+            keyword.specialKeywordResult = node;
+            terminal.terminalNodes.allKeywords = terminal.terminalNodes.allKeywords.Append(keyword).ToArray();
+            Answers[node] = answer;
+            return node;
+        }
+
+        /// <summary>The words after the first of what was typed, or "" .</summary>
+        public static string Rest(string typed, int words = 1)
+        {
+            string[] parts = typed.Trim().Split(new[] { ' ' }, words + 1, StringSplitOptions.RemoveEmptyEntries);
+            return parts.Length > words ? parts[words].Trim() : "";
+        }
+
+        [HarmonyPostfix, HarmonyPatch(typeof(Terminal), "Start")]
+        private static void Started(Terminal __instance)
+        {
+            foreach (var pair in Adders.ToList())
+                if (pair.Key != null) pair.Value(__instance);
+        }
+
+        [HarmonyPrefix, HarmonyPatch(typeof(Terminal), nameof(Terminal.LoadNewNode))]
+        private static void Answering(Terminal __instance, TerminalNode node)
+        {
+            if (node == null || !Answers.TryGetValue(node, out Func<string, string> answer)) return;
+            string text = __instance.screenText.text;
+            node.displayText = answer(text.Substring(Math.Max(0, text.Length - __instance.textAdded)).Trim()) + "\n\n";
+        }
+    }
+}
