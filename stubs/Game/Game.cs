@@ -69,10 +69,17 @@ public class SelectableLevel : ScriptableObject
     public int levelID;
     public string riskLevel;
     public LevelWeatherType currentWeather = LevelWeatherType.None;
+    public RandomWeatherWithVariables[] randomWeathers = new RandomWeatherWithVariables[0];
     public VideoClip videoReel;
     public List<SpawnableEnemyWithRarity> Enemies = new List<SpawnableEnemyWithRarity>();
     public List<SpawnableEnemyWithRarity> OutsideEnemies = new List<SpawnableEnemyWithRarity>();
     public List<SpawnableEnemyWithRarity> DaytimeEnemies = new List<SpawnableEnemyWithRarity>();
+}
+
+[Serializable]
+public class RandomWeatherWithVariables
+{
+    public LevelWeatherType weatherType;
 }
 
 [Serializable]

@@ -227,6 +227,9 @@ public static class World
             level.levelID = id;
             level.riskLevel = moon.risk;
             level.currentWeather = moon.weather;
+            // The weathers the game may roll for the moon: every other one of the game's, from the moon's own place.
+            level.randomWeathers = moon.scene == "CompanyBuilding" ? new RandomWeatherWithVariables[0]
+                : Enumerable.Range(0, 6).Where(weather => (weather + id) % 2 == 0 || weather == (int)moon.weather).Select(weather => new RandomWeatherWithVariables { weatherType = (LevelWeatherType)weather }).ToArray();
             levels.Add(level);
             string plain = moon.name.Substring(moon.name.IndexOf(' ') + 1);
             if (moon.listed && moon.scene != "CompanyBuilding") catalogue += "* " + plain + " [planetTime:" + id + "]\n";
