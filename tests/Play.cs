@@ -24,6 +24,8 @@ internal static class Play
         // What the plugin looked up once per game of other mods is looked up again, as the mods installed may differ.
         ((System.Collections.IDictionary)typeof(Reflect).GetField("Known", Static).GetValue(null)).Clear();
         typeof(InteractiveTerminal).GetField("looked", Static).SetValue(null, false);
+        typeof(Contracts).GetField("looked", Static).SetValue(null, false);
+        typeof(MoonData).GetField("last", Static).SetValue(null, null);
         typeof(ScrollPatchFix).GetField("tried", Static).SetValue(null, false);
         return Game.Start(root, mods);
     }

@@ -41,9 +41,15 @@ public class Game
     }
 
     /// <summary>The stand-in of another mod, by its name, GUID or class name (see stubs/Mods).</summary>
-    public static Type Mod(string name) => typeof(StandIns.Words).Assembly.GetTypes().FirstOrDefault(type => type.GetCustomAttribute<BepInPlugin>() is BepInPlugin plugin
-        && new[] { plugin.Name, plugin.GUID, type.Name }.Any(each => string.Equals(each, name, StringComparison.OrdinalIgnoreCase)))
-        ?? throw new ArgumentException("No stand-in for the mod " + name);
+    /// <remarks>A mod in an assembly of its own, named as the mod without spaces, is loaded only when it is asked for.</remarks>
+    public static Type Mod(string name)
+    {
+        Assembly mods = File.Exists(Path.Combine(AppContext.BaseDirectory, name.Replace(" ", "") + ".dll"))
+            ? Assembly.Load(name.Replace(" ", "")) : typeof(StandIns.Words).Assembly;
+        return mods.GetTypes().FirstOrDefault(type => type.GetCustomAttribute<BepInPlugin>() is BepInPlugin plugin
+            && new[] { plugin.Name, plugin.GUID, type.Name }.Any(each => string.Equals(each, name, StringComparison.OrdinalIgnoreCase)))
+            ?? throw new ArgumentException("No stand-in for the mod " + name);
+    }
 
     /// <summary>Does what one line says, as the player would.</summary>
     public void Do(string line)

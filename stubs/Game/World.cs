@@ -215,42 +215,53 @@ public static class World
 
     private static void Moons(Terminal terminal, StartOfRound round)
     {
-        var levels = new List<SelectableLevel>();
-        string catalogue = "Welcome to the exomoons catalogue.\nTo route the autopilot to a moon, use the word ROUTE.\nTo learn about any moon, use the word INFO.\n____________________________\n\n"
-            + "* The Company Building   //   Buying at [companyBuyingPercent].\n\n";
-        for (int id = 0; id < MoonList.Length; id++)
+        Word("moons", Node("MoonsCatalogue", "Welcome to the exomoons catalogue.\nTo route the autopilot to a moon, use the word ROUTE.\nTo learn about any moon, use the word INFO.\n"
+            + "____________________________\n\n* The Company Building   //   Buying at [companyBuyingPercent].\n\n"));
+        foreach (var moon in MoonList) AddMoon(terminal, moon.name, moon.noun, moon.scene, moon.risk, moon.price, moon.weather, moon.listed);
+        round.currentLevel = round.levels[0];
+        Keywords.First(keyword => keyword.word == "moons").specialKeywordResult.displayText += "\n";
+    }
+
+    /// <summary>
+    /// A moon, with its route, info and simulate words and its line in the catalogue when it is listed; as the game's own
+    /// are made, and as a moon mod adds one to the running terminal.
+    /// </summary>
+    public static SelectableLevel AddMoon(Terminal terminal, string name, string noun, string scene, string risk, int price, LevelWeatherType weather, bool listed)
+    {
+        StartOfRound round = StartOfRound.Instance;
+        int id = round.levels.Length;
+        var level = ScriptableObject.CreateInstance<SelectableLevel>();
+        level.name = level.sceneName = scene;
+        level.PlanetName = name;
+        level.levelID = id;
+        level.riskLevel = risk;
+        level.currentWeather = weather;
+        // The weathers the game may roll for the moon: every other one of the game's, from the moon's own place.
+        level.randomWeathers = scene == "CompanyBuilding" ? new RandomWeatherWithVariables[0]
+            : Enumerable.Range(0, 6).Where(each => (each + id) % 2 == 0 || each == (int)weather).Select(each => new RandomWeatherWithVariables { weatherType = (LevelWeatherType)each }).ToArray();
+        round.levels = round.levels.Append(level).ToArray();
+        string plain = name.Substring(name.IndexOf(' ') + 1);
+        if (listed)
         {
-            var moon = MoonList[id];
-            var level = ScriptableObject.CreateInstance<SelectableLevel>();
-            level.name = level.sceneName = moon.scene;
-            level.PlanetName = moon.name;
-            level.levelID = id;
-            level.riskLevel = moon.risk;
-            level.currentWeather = moon.weather;
-            // The weathers the game may roll for the moon: every other one of the game's, from the moon's own place.
-            level.randomWeathers = moon.scene == "CompanyBuilding" ? new RandomWeatherWithVariables[0]
-                : Enumerable.Range(0, 6).Where(weather => (weather + id) % 2 == 0 || weather == (int)moon.weather).Select(weather => new RandomWeatherWithVariables { weatherType = (LevelWeatherType)weather }).ToArray();
-            levels.Add(level);
-            string plain = moon.name.Substring(moon.name.IndexOf(' ') + 1);
-            if (moon.listed && moon.scene != "CompanyBuilding") catalogue += "* " + plain + " [planetTime:" + id + "]\n";
-            var routed = Node("route" + plain, "Routing autopilot to " + moon.name + ".\nYour new balance is [playerCredits].\n\nPlease enjoy your flight.\n\n");
-            routed.buyRerouteToMoon = id;
-            routed.itemCost = moon.price;
-            var asked = Question(moon.noun + "Route", "The cost to route to " + moon.name + " is [totalCost]. It is currently [planetTime:" + id + "] on this moon.", routed);
-            asked.buyRerouteToMoon = -2;
-            asked.itemCost = moon.price;
-            Pair(route, moon.noun, asked);
-            var about = Node(moon.noun + "Info", moon.name.ToUpperInvariant() + "\n----------------------\n\nPOPULATION: None.\nCONDITIONS: Made up for the stand-in world, with "
-                + (moon.weather == LevelWeatherType.None ? "clear skies" : moon.weather.ToString().ToLowerInvariant() + " weather") + ".\nFAUNA: Unknown.\n\n");
-            about.displayPlanetInfo = id;
-            Pair(info, moon.noun, about);
-            Pair(simulate, moon.noun, Node(moon.noun + "Simulate", "Simulating arrival to " + moon.name + "\nAnalyzing potential remnants found on surface.\n\n"
-                + "* Catastrophic failure // Chance: " + (2 + id) + "%\n* Landing gear jam // Chance: " + (10 + id * 3) + "%\n* Smooth landing // Chance: " + (88 - id * 4) + "%\n\n"));
+            terminal.moonsCatalogueList = terminal.moonsCatalogueList.Append(level).ToArray();
+            if (scene != "CompanyBuilding") Keywords.First(keyword => keyword.word == "moons").specialKeywordResult.displayText += "* " + plain + " [planetTime:" + id + "]\n";
         }
-        round.levels = levels.ToArray();
-        round.currentLevel = levels[0];
-        terminal.moonsCatalogueList = levels.Where((level, id) => MoonList[id].listed).ToArray();
-        Word("moons", Node("MoonsCatalogue", catalogue + "\n"));
+        var routed = Node("route" + plain, "Routing autopilot to " + name + ".\nYour new balance is [playerCredits].\n\nPlease enjoy your flight.\n\n");
+        routed.buyRerouteToMoon = id;
+        routed.itemCost = price;
+        var asked = Question(noun + "Route", "The cost to route to " + name + " is [totalCost]. It is currently [planetTime:" + id + "] on this moon.", routed);
+        asked.buyRerouteToMoon = -2;
+        asked.itemCost = price;
+        Pair(route, noun, asked);
+        var about = Node(noun + "Info", name.ToUpperInvariant() + "\n----------------------\n\nPOPULATION: None.\nCONDITIONS: Made up for the stand-in world, with "
+            + (weather == LevelWeatherType.None ? "clear skies" : weather.ToString().ToLowerInvariant() + " weather") + ".\nFAUNA: Unknown.\n\n");
+        about.displayPlanetInfo = id;
+        Pair(info, noun, about);
+        Pair(simulate, noun, Node(noun + "Simulate", "Simulating arrival to " + name + "\nAnalyzing potential remnants found on surface.\n\n"
+            + "* Catastrophic failure // Chance: " + (2 + id) + "%\n* Landing gear jam // Chance: " + (10 + id * 3) + "%\n* Smooth landing // Chance: " + (88 - id * 4) + "%\n\n"));
+        if (terminal.terminalNodes.allKeywords.Length > 0)
+            terminal.terminalNodes.allKeywords = terminal.terminalNodes.allKeywords.Concat(Keywords.Except(terminal.terminalNodes.allKeywords)).ToArray();
+        return level;
     }
 
     private static readonly (string name, string noun, int price, System.Type type, float weight)[] ItemList =

@@ -1,5 +1,4 @@
 using System.Linq;
-using TerminalRelativeScroll;
 using Xunit;
 
 namespace ClickableTerminal.Tests;
@@ -20,14 +19,17 @@ public class ControlsTests
     public void WithTerminalScrollPatchItScrollsAndIsHandedTheTerminal()
     {
         var game = With.Start("Terminal Scroll Patch");
+        System.Type patch = System.Type.GetType("TerminalRelativeScroll.TerminalScrollPatch, TerminalScrollPatch");
+        float Notch = (float)patch.GetField("Notch").GetValue(null);
+        int Searches() => (int)patch.GetProperty("Searches").GetValue(null);
         game.Do("store");
         game.Do("key LeftAlt");
         game.Terminal.scrollBarVertical.value = 1;
         try
         {
             game.Do("wheel -1");
-            Assert.Equal(1 - TerminalScrollPatch.Notch, game.Terminal.scrollBarVertical.value, 3);
-            Assert.Equal(0, TerminalScrollPatch.Searches);
+            Assert.Equal(1 - Notch, game.Terminal.scrollBarVertical.value, 3);
+            Assert.Equal(0, Searches());
         }
         finally { game.Do("key LeftAlt"); }
     }
