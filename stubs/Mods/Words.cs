@@ -36,6 +36,21 @@ namespace StandIns
             return node;
         }
 
+        private static readonly List<KeyValuePair<Func<string, bool>, TerminalNode>> Lines = new List<KeyValuePair<Func<string, bool>, TerminalNode>>();
+
+        /// <summary>
+        /// A whole line the mod takes before the game's parser reads it, as mods that patch the parser do: when takes says
+        /// so, answer writes the reply from what was typed.
+        /// </summary>
+        public static void AddLine(Func<string, bool> takes, Func<string, string> answer)
+        {
+            var node = ScriptableObject.CreateInstance<TerminalNode>();
+            node.name = "LineAnswer";
+            Answers[node] = answer;
+            Lines.RemoveAll(line => line.Value == null);
+            Lines.Add(new KeyValuePair<Func<string, bool>, TerminalNode>(takes, node));
+        }
+
         /// <summary>The words after the first of what was typed, or "" .</summary>
         public static string Rest(string typed, int words = 1)
         {
@@ -50,12 +65,26 @@ namespace StandIns
                 if (pair.Key != null) pair.Value(__instance);
         }
 
+        [HarmonyPrefix, HarmonyPatch(typeof(Terminal), "ParsePlayerSentence")]
+        private static bool Parsing(Terminal __instance, ref TerminalNode __result)
+        {
+            string typed = Typed(__instance).ToLowerInvariant();
+            foreach (var line in Lines)
+                if (line.Value != null && line.Key(typed)) { __result = line.Value; return false; }
+            return true;
+        }
+
+        private static string Typed(Terminal terminal)
+        {
+            string text = terminal.screenText.text;
+            return text.Substring(Math.Max(0, text.Length - terminal.textAdded)).Trim();
+        }
+
         [HarmonyPrefix, HarmonyPatch(typeof(Terminal), nameof(Terminal.LoadNewNode))]
         private static void Answering(Terminal __instance, TerminalNode node)
         {
             if (node == null || !Answers.TryGetValue(node, out Func<string, string> answer)) return;
-            string text = __instance.screenText.text;
-            node.displayText = answer(text.Substring(Math.Max(0, text.Length - __instance.textAdded)).Trim()) + "\n\n";
+            node.displayText = answer(Typed(__instance)) + "\n\n";
         }
     }
 }

@@ -1,0 +1,70 @@
+using Xunit;
+
+namespace ClickableTerminal.Tests;
+
+// J27 and J28: SellMyScrap's and Scrap Bank's menus, the pages they sell or store from, and their answers as pages.
+public class SellingTests
+{
+    private static Host.Game LandedAtTheCompany(params string[] mods)
+    {
+        var game = With.AtMenu(mods);
+        game.Do("route company");
+        game.Do("confirm");
+        game.Do("click MENU");
+        game.Do("click LAND");
+        game.Do("click LAND");
+        return game;
+    }
+
+    [Fact]
+    public void SellItemSellsEveryPieceOfAKindAndReportsIt()
+    {
+        var game = LandedAtTheCompany("SellMyScrap");
+        game.Do("click MODS");
+        game.Do("click SELL MY SCRAP");
+        game.Do("click SELL ITEM");
+        game.Do("click Golden cup");
+        Play.Shows(game, "Selling Golden cup x1  ($80)");
+        Assert.Equal(60 + 24, game.Terminal.groupCredits);
+    }
+
+    [Fact]
+    public void ASaleIsAskedWithItsFiguresAndTheScrapIsListedAsAPage()
+    {
+        var game = LandedAtTheCompany("SellMyScrap");
+        game.Do("click MODS");
+        game.Do("click SELL MY SCRAP");
+        game.Do("click SELL ALL");
+        Play.Shows(game, "Quota fulfilled: $0 / $130 (Need: $130)");
+        game.Do("click CONFIRM");
+        Assert.Equal(60 + 73, game.Terminal.groupCredits);
+        game.Do("click MENU");
+        game.Do("view scrap");
+        Play.Shows(game, "> SCRAP ON THE SHIP");
+        Play.Shows(game, "0 items worth $0");
+    }
+
+    [Fact]
+    public void AllScrapIsShownInPages()
+    {
+        var game = With.AtMenu("SellMyScrap");
+        game.Do("click MODS");
+        game.Do("click SELL MY SCRAP");
+        game.Do("click VIEW ALL SCRAP");
+        Play.Shows(game, "(Page 1 / 2)");
+        game.Do("click NEXT");
+        Play.Shows(game, "(Page 2 / 2)");
+        Play.Shows(game, "Large axle");
+    }
+
+    [Fact]
+    public void SellingAwayFromTheCompanyIsRefused()
+    {
+        var game = With.AtMenu("SellMyScrap");
+        game.Do("click MODS");
+        game.Do("click SELL MY SCRAP");
+        game.Do("click SELL ITEM");
+        game.Do("click Golden cup");
+        Play.Shows(game, "You must be landed at The Company building");
+    }
+}
