@@ -27,7 +27,8 @@ namespace com.github.zehsteam.SellMyScrap
             CommandManager.AwaitingConfirmationCommand = null;
             Words.OnTerminal(this, terminal =>
             {
-                Words.AddLine(typed => typed.StartsWith("sell") || typed.StartsWith("view scrap") || typed.StartsWith("view all scrap") || typed == "view overtime"
+                // Beside Scrap Bank, which has the plain sell words, its own are spelled with a dash.
+                Words.AddLine(typed => typed.StartsWith(BepInEx.Bootstrap.Chainloader.PluginInfos.ContainsKey("GJ.ScrapBank") ? "sell-" : "sell") || typed.StartsWith("view scrap") || typed.StartsWith("view all scrap") || typed == "view overtime"
                     || CommandManager.AwaitingConfirmationCommand != null && (typed == "confirm" || typed == "deny" || typed == "c" || typed == "d"), Answer);
                 Words.AddLine(typed => CommandManager.AwaitingConfirmationCommand == "view all scrap"
                     && (typed == "prev" || typed == "next" || typed == "exit" || typed.StartsWith("page ")), Catalogue);

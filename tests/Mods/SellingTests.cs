@@ -67,4 +67,33 @@ public class SellingTests
         game.Do("click Golden cup");
         Play.Shows(game, "You must be landed at The Company building");
     }
+
+    [Fact]
+    public void ScrapBankStoresAnItemPickedAndReportsIt()
+    {
+        var game = With.AtMenu("ScrapBank");
+        game.Do("click MODS");
+        game.Do("click SCRAP BANK");
+        game.Do("click STORE BY ITEM");
+        game.Do("click Golden cup");
+        Play.Shows(game, "Stored Golden cup for $80.");
+        game.Do("click X");
+        game.Do("click BACK");
+        game.Do("click BALANCE");
+        Play.Shows(game, "Scrap money: $80");
+    }
+
+    [Fact]
+    public void ScrapBanksScreensArePagesWithTheirNumberedChoices()
+    {
+        var game = With.AtMenu("ScrapBank");
+        game.Do("scrap");
+        Play.Shows(game, "STORE SCRAP");
+        game.Do("click Large axle");
+        Play.Shows(game, "Stored 1 items for $45.");
+        game.Do("click MENU");
+        game.Do("scrap all");
+        game.Do("click CONFIRM");
+        Play.Shows(game, "Stored 2 items for $200.");
+    }
 }
