@@ -31,6 +31,29 @@ public class MenuTests
     }
 
     [Fact]
+    public void WithoutRememberLastPageComingBackOpensTheMainMenu()
+    {
+        var game = Play.AtMenu();
+        Settings.RememberLastPage.Value = false;
+        game.Do("click STORAGE");
+        game.Do("quit");
+        game.Do("enter");
+        Play.Shows(game, "MAIN MENU");
+    }
+
+    [Fact]
+    public void WithoutOwnPagesTheGamesScreenComesFirstAndTheSwitchKeyShowsTheMenus()
+    {
+        var game = Play.AtMenu();
+        Settings.OwnPages.Value = false;
+        game.Do("wait 0.1");
+        Play.Hides(game, "STATUS");
+        game.Do("key LeftAlt");
+        Play.Shows(game, "STATUS");
+        game.Do("key LeftAlt");
+    }
+
+    [Fact]
     public void TheSwitchKeyFlipsToTheGamesOwnScreen()
     {
         var game = Play.AtMenu();

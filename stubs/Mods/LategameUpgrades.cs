@@ -23,14 +23,14 @@ namespace MoreShipUpgrades
         {
             Levels.Clear();
             Contract = null;
-            if (Chainloader.PluginInfos.ContainsKey("WhiteSpike.InteractiveTerminalAPI"))
-            {
-                InteractiveTerminalManager.RegisterApplication<UpgradeStore>("lgu");
-                InteractiveTerminalManager.RegisterApplication<ContractsApplication>("contracts");
-                InteractiveTerminalManager.RegisterApplication<ExtendDeadline>("extend deadline");
-            }
             Words.OnTerminal(this, terminal =>
             {
+                if (Chainloader.PluginInfos.ContainsKey("WhiteSpike.InteractiveTerminalAPI"))
+                {
+                    InteractiveTerminalManager.RegisterApplication<UpgradeStore>("lgu");
+                    InteractiveTerminalManager.RegisterApplication<ContractsApplication>("contracts");
+                    InteractiveTerminalManager.RegisterApplication<ExtendDeadline>("extend deadline");
+                }
                 Words.Add(terminal, "demon", typed =>
                 {
                     string name = Demons.FirstOrDefault(demon => demon.ToLowerInvariant() == Words.Rest(typed).ToLowerInvariant());

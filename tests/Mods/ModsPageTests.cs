@@ -40,4 +40,14 @@ public class ModsPageTests
         Play.Shows(game, "Nobody will own up to it.");
         Api.TerminalMenu.Added.Clear();
     }
+
+    [Fact]
+    public void ACommandRegisteredWithTheApplicationsApiIsListedAsASingle()
+    {
+        var game = With.AtMenu("Interactive Terminal API", "ShipInventory");
+        game.Do("click MODS");
+        game.Do("click SHIP INVENTORY");
+        game.Do("click Store Golden cup");
+        Play.Shows(game, "Stored Golden cup.");
+    }
 }
