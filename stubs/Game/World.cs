@@ -377,29 +377,38 @@ public static class World
         for (int id = 0; id < CreatureList.Length; id++)
         {
             var entry = CreatureList[id];
-            var type = ScriptableObject.CreateInstance<EnemyType>();
-            type.name = type.enemyName = entry.name;
-            type.PowerLevel = entry.power;
-            type.isOutsideEnemy = entry.outside;
-            type.enemyPrefab = new GameObject(entry.name);
-            type.enemyPrefab.SetActive(false);
-            type.enemyPrefab.AddComponent<EnemyAI>().enemyHP = entry.hp;
-            var scan = new GameObject("ScanNode").AddComponent<ScanNodeProperties>();
-            scan.transform.SetParent(type.enemyPrefab.transform, false);
-            scan.headerText = entry.name;
-            scan.creatureScanID = id;
-            var file = Node(entry.noun + "File", entry.name.ToUpperInvariant() + "\n\nSigurd's danger level: " + (entry.power * 30) + "%\n\n"
-                + "Scientific name: Made-up creature of the stand-in world.\n\nIt lives " + (entry.outside ? "outside" : "inside the facilities") + " and is to be avoided by any crew that values its quota.\n\n");
-            file.creatureFileID = id;
-            file.creatureName = entry.name;
-            terminal.enemyFiles.Add(file);
-            Pair(info, entry.noun, file, true);
-            SelectableLevel level = round.levels[id % 3];
-            (entry.outside ? level.OutsideEnemies : level.Enemies).Add(new SpawnableEnemyWithRarity { enemyType = type, rarity = 30 });
+            AddCreature(terminal, entry.name, entry.noun, entry.outside, entry.power, entry.hp, round.levels[id % 3]);
         }
         terminal.scannedEnemyIDs.AddRange(new[] { 0, 1 });
         terminal.newlyScannedEnemyIDs.Add(1);
         Word("bestiary", Node("Bestiary", "BESTIARY\n\nTo access a creature file, type \"INFO\" after its name.\n---------------------------------\n\n[currentScannedEnemiesList]\n\n"));
+    }
+
+    /// <summary>A creature living on a moon, with its file and its info word; as the game's own are made, and as a mod adds one.</summary>
+    public static EnemyType AddCreature(Terminal terminal, string name, string noun, bool outside, float power, int hp, SelectableLevel level)
+    {
+        int id = terminal.enemyFiles.Count;
+        var type = ScriptableObject.CreateInstance<EnemyType>();
+        type.name = type.enemyName = name;
+        type.PowerLevel = power;
+        type.isOutsideEnemy = outside;
+        type.enemyPrefab = new GameObject(name);
+        type.enemyPrefab.SetActive(false);
+        type.enemyPrefab.AddComponent<EnemyAI>().enemyHP = hp;
+        var scan = new GameObject("ScanNode").AddComponent<ScanNodeProperties>();
+        scan.transform.SetParent(type.enemyPrefab.transform, false);
+        scan.headerText = name;
+        scan.creatureScanID = id;
+        var file = Node(noun + "File", name.ToUpperInvariant() + "\n\nSigurd's danger level: " + (power * 30) + "%\n\n"
+            + "Scientific name: Made-up creature of the stand-in world.\n\nIt lives " + (outside ? "outside" : "inside the facilities") + " and is to be avoided by any crew that values its quota.\n\n");
+        file.creatureFileID = id;
+        file.creatureName = name;
+        terminal.enemyFiles.Add(file);
+        Pair(info, noun, file, true);
+        (outside ? level.OutsideEnemies : level.Enemies).Add(new SpawnableEnemyWithRarity { enemyType = type, rarity = 30 });
+        if (terminal.terminalNodes.allKeywords.Length > 0)
+            terminal.terminalNodes.allKeywords = terminal.terminalNodes.allKeywords.Concat(Keywords.Except(terminal.terminalNodes.allKeywords)).ToArray();
+        return type;
     }
 
     private static readonly (string name, string noun, string text)[] LogList =

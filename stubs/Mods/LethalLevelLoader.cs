@@ -1,6 +1,7 @@
 // Stand-in for LethalLevelLoader (IAmBatby): the game's moons and creatures as extended content, and moons of other mods
 // loaded from the bundles in BepInEx/plugins/<Team>-<Mod>/. A bundle here is a text file, `*.lethalbundle`, of
-// `key: value` lines (name, risk, price, tags, hidden, locked, author); each becomes a moon of the terminal.
+// `key: value` lines (name, risk, price, tags, hidden, locked, author, creature); each becomes a moon of the terminal,
+// with the creature living there.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -117,6 +118,9 @@ namespace LethalLevelLoader
             foreach (string tag in (read.TryGetValue("tags", out string tags) ? tags : "").Split(',').Where(tag => tag.Trim().Length > 0))
                 extended.ContentTags.Add(new ContentTag { contentTagName = tag.Trim() });
             PatchedContent.Levels.Add(extended);
+            if (read.TryGetValue("creature", out string creature))
+                PatchedContent.Enemies.Add(new ExtendedEnemyType { ContentType = ContentType.Custom, ExtendedMod = mod,
+                    EnemyType = World.AddCreature(terminal, creature, new string(creature.ToLowerInvariant().Where(char.IsLetter).ToArray()), false, 2, 5, level) });
             var group = new AssetBundleGroup();
             group.assetBundleInfos.Add(new AssetBundleInfo { AssetBundleFilePath = file });
             LethalBundleManager.obtainedExtendedModsDict[group] = new List<ExtendedMod> { mod };

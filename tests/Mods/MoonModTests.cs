@@ -10,7 +10,7 @@ public class MoonModTests
     {
         string root = Path.Combine(Path.GetTempPath(), "ClickableTerminalTests", System.Guid.NewGuid().ToString("N"));
         string folder = Directory.CreateDirectory(Path.Combine(root, "BepInEx", "plugins", "Starlancer-Moons")).FullName;
-        File.WriteAllText(Path.Combine(folder, "asteroid.lethalbundle"), "name: Asteroid\nrisk: B\nprice: 30\ntags: rocky, cold\nauthor: Starlancer\n");
+        File.WriteAllText(Path.Combine(folder, "asteroid.lethalbundle"), "name: Asteroid\nrisk: B\nprice: 30\ntags: rocky, cold\nauthor: Starlancer\ncreature: Rock crab\n");
         File.WriteAllText(Path.Combine(folder, "secret.lethalbundle"), "name: Secret\nrisk: A\nhidden: true\n");
         File.WriteAllText(Path.Combine(folder, "vault.lethalbundle"), "name: Vault\nrisk: S\nlocked: true\n");
         var game = With.In(root, mods);
@@ -60,5 +60,17 @@ public class MoonModTests
         game.Do("click MOONS");
         Play.Shows(game, "ROTATION");
         Assert.Contains(StartOfRound.Instance.levels, level => TooManyMoons.RotationApi.IsDrawn(level));
+    }
+
+    [Fact]
+    public void CreaturesAreGroupedByWhoMadeThem()
+    {
+        var game = WithBundles("LethalLevelLoader");
+        Settings.GroupCreaturesByAuthor.Value = true;
+        Settings.ShowAllCreatures.Value = true;
+        game.Do("click BESTIARY");
+        Play.Shows(game, "VANILLA");
+        Play.Shows(game, "STARLANCER");
+        Play.Shows(game, "Rock crab");
     }
 }
