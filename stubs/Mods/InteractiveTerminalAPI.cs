@@ -22,6 +22,8 @@ namespace InteractiveTerminalAPI
             if (!Harmony.HasAnyPatches("standins.interactiveterminal"))
                 new Harmony("standins.interactiveterminal").CreateClassProcessor(typeof(UI.InteractiveTerminalManager)).Patch();
         }
+
+        private void OnDestroy() => UI.InteractiveTerminalManager.registeredApplications.Clear();
     }
 }
 
