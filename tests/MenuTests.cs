@@ -111,10 +111,11 @@ public class MenuTests
         Play.Shows(game, "Smooth landing");
         game.Do("info bracken");
         Play.Shows(game, "BRACKEN");
+        Play.Shows(game, "[ BACK TO SIMULATE ]");
     }
 
-    [Fact]
-    public void ALongListScrollsByWheelAndScrollbarAndItsTextSizeChanges()
+    // SCAN with forty bolts more in the ship: a list longer than the screen.
+    private static Host.Game ScanningBolts()
     {
         var game = Play.AtMenu();
         var bolt = UnityEngine.ScriptableObject.CreateInstance<Item>();
@@ -129,6 +130,13 @@ public class MenuTests
             scrap.isInShipRoom = scrap.isInElevator = true;
         }
         game.Do("scan");
+        return game;
+    }
+
+    [Fact]
+    public void ALongListScrollsByWheelAndScrollbarAndItsTextSizeChanges()
+    {
+        var game = ScanningBolts();
         Play.Shows(game, "1-18 / 43");
         game.Do("wheel -2");
         Play.Shows(game, "5-22 / 43");
@@ -158,5 +166,27 @@ public class MenuTests
         game.Do("pad rb");
         Play.Shows(game, "MELEE  -");
         Play.Shows(game, "Cross: select  Square: info");
+    }
+
+    [Fact]
+    public void ThePadsTriggerPagesTheListAndSelectGoesHome()
+    {
+        var game = ScanningBolts();
+        game.Do("pad rt");
+        Play.Hides(game, "1-18 / 43");
+        game.Do("pad select");
+        Play.Shows(game, "MAIN MENU");
+    }
+
+    [Fact]
+    public void ATypedKeyHidesThePointerAndTheFooterShowsTheTypedLine()
+    {
+        var game = Play.AtMenu();
+        game.Do("click STORAGE");
+        game.Do("key M");
+        Assert.Contains("[pointer hidden]", game.Screen());
+        game.Terminal.screenText.text += "moo";
+        game.Do("wait 0.1");
+        Play.Shows(game, "> moo");
     }
 }
