@@ -96,4 +96,30 @@ public class MoonsTests
         game.Do("click WEATHER #3");
         Play.Shows(game, "Bring boots.");
     }
+
+    [Fact]
+    public void ARiskHeaderClickSortsTheMoonsByRisk()
+    {
+        var game = Play.AtMenu();
+        game.Do("click MOONS");
+        bool TitanFirst() => game.Find("Titan").Value.y > game.Find("Assurance").Value.y;
+        game.Do("click RISK #1");
+        Assert.False(TitanFirst());
+        game.Do("click RISK #1");
+        Assert.True(TitanFirst());
+        game.Do("click RISK #1");
+    }
+
+    [Fact]
+    public void TheDetailPaneOpensTheMoonsInfoAndSimulation()
+    {
+        var game = Play.AtMenu();
+        game.Do("click MOONS");
+        game.Do("click Vow");
+        game.Do("click INFO");
+        Play.Shows(game, "CONDITIONS: Made up for the stand-in world, with rainy weather.");
+        game.Do("click X");
+        game.Do("click SIMULATE");
+        Play.Shows(game, "Smooth landing");
+    }
 }

@@ -27,11 +27,11 @@ public class ShipTests
         game.Do("click OTHER");
         game.Do("click MONITOR");
         Play.Shows(game, "RADAR");
+        game.Terminal.groupCredits = 1000;
         game.Do("click TELEPORT");
         Play.Shows(game, "NO TELEPORTER");
-        game.Terminal.groupCredits = 1000;
-        game.Do("buy teleporter");
-        game.Do("confirm");
+        game.Do("click BUY $375");
+        Assert.Equal(625, game.Terminal.groupCredits);
         Assert.Single(Patches.ShipWatch.Teleporters, teleporter => teleporter != null);
     }
 
@@ -172,5 +172,29 @@ public class ShipTests
         Settings.Monsters.Value = MonsterDetail.Off;
         game.Do("click BACK");
         Play.Hides(game, "MONSTER SCAN");
+    }
+
+    [Fact]
+    public void WatchWhoListsTheCrewAndTheBoostersToPickFrom()
+    {
+        var game = Play.AtMenu();
+        game.Do("click OTHER");
+        game.Do("click MONITOR");
+        game.Do("click Player");
+        Play.Shows(game, "WATCH WHO?");
+        Play.Shows(game, "RADAR BOOSTERS");
+        game.Do("click Bravo");
+        Assert.Equal(1, StartOfRound.Instance.mapScreen.targetTransformIndex);
+    }
+
+    [Fact]
+    public void EjectAnswersInItsWindowOnceConfirmed()
+    {
+        var game = Play.AtMenu();
+        game.Do("click OTHER");
+        game.Do("click EJECT");
+        game.Do("click EJECT");
+        Assert.True(StartOfRound.Instance.EjectedCrew);
+        Play.Shows(game, "Ejecting the crew.");
     }
 }

@@ -24,6 +24,21 @@ public class StoreTests
     }
 
     [Fact]
+    public void AnOrderTheCreditsCannotCoverStaysInTheCart()
+    {
+        var game = Play.AtMenu();
+        game.Do("click STORE");
+        game.Do("click [+]");
+        game.Do("click [+]");
+        game.Terminal.groupCredits = 30;
+        game.Do("click ORDER");
+        Play.Shows(game, "NOT ORDERED (still in the cart)");
+        Assert.Equal(30, game.Terminal.groupCredits);
+        Assert.Equal(2, Cart.Count);
+        Cart.Clear();
+    }
+
+    [Fact]
     public void BuyNowOrdersThePickedItemAfterItsWindow()
     {
         var game = Play.AtMenu();
@@ -58,6 +73,11 @@ public class StoreTests
         game.Do("click LOAD");
         Play.Shows(game, "1 / 12");
         Cart.Clear();
+        game.Do("click X");
+        game.Do("click DELETE");
+        Play.Shows(game, "Delete the saved cart \"lights\"?");
+        game.Do("click DELETE");
+        Assert.Empty(SavedCarts.All);
     }
 
     [Fact]
