@@ -27,4 +27,13 @@ public class WeatherTests
         Play.Shows(game, "> FORECAST");
         Play.Shows(game, "Never here: Foggy, Eclipsed");
     }
+
+    [Fact]
+    public void WithModColorsAWeatherIsInWeatherRegistrysColour()
+    {
+        var game = With.AtMenu("WeatherRegistry");
+        Settings.ModColors.Value = true;
+        game.Do("click MOONS");
+        Assert.Contains(game.Drawn(), text => text.text.Contains("<color=#6699FF>Rainy</color>"));
+    }
 }
