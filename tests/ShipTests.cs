@@ -197,4 +197,18 @@ public class ShipTests
         Assert.True(StartOfRound.Instance.EjectedCrew);
         Play.Shows(game, "Ejecting the crew.");
     }
+
+    [Fact]
+    public void MoonsFlownToAndNotSavedAreForgottenOnLeavingTheLobby()
+    {
+        var game = Play.Start();
+        Settings.ShowHiddenMoons.Value = ShowHidden.AfterOrbit;
+        game.Terminal.groupCredits = 1000;
+        game.Do("route embrion");
+        game.Do("confirm");
+        SelectableLevel embrion = StartOfRound.Instance.currentLevel;
+        Assert.True(MoonMemory.HasFlownTo(embrion));
+        GameNetworkManager.Instance.Disconnect();
+        Assert.False(MoonMemory.HasFlownTo(embrion));
+    }
 }
