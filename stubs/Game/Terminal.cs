@@ -123,14 +123,14 @@ public class Terminal : MonoBehaviour
         string[] words = sentence.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return null;
 
-        playerDefinedAmount = 1;
-        foreach (string word in words)
-            if (int.TryParse(word, out int amount)) playerDefinedAmount = Mathf.Clamp(amount, 0, 10);
-
-        // An answer the screen shown asks for: its own options come first.
+        // An answer the screen shown asks for: its own options come first, the amount asked for standing.
         if (currentNode != null && currentNode.overrideOptions)
             foreach (CompatibleNoun option in currentNode.terminalOptions)
                 if (option?.noun != null && Matches(option.noun.word, words[0])) return option.result;
+
+        playerDefinedAmount = 1;
+        foreach (string word in words)
+            if (int.TryParse(word, out int amount)) playerDefinedAmount = Mathf.Clamp(amount, 0, 10);
 
         TerminalNode special = Special(words, typed.Trim());
         if (special != null) return special;

@@ -9,7 +9,7 @@ namespace Operator
     [BepInPlugin("com.seeya.operator", "Operator", "1.0.0")]
     public class Cassettes : BaseUnityPlugin
     {
-        private readonly List<string> recorded = new List<string> { "A1", "B2" }, saved = new List<string>();
+        private readonly List<string> recorded = new List<string> { "A1", "B2", "C3" }, saved = new List<string>();
         private string playing, speed = "normal", paused = "";
         private int volume = 100;
 

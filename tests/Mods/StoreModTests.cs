@@ -34,4 +34,19 @@ public class StoreModTests
         Assert.Equal(1, SelectableInteriors.SelectableInteriors.LVidForceing);
         Play.Shows(game, "> Mansion  (selected)");
     }
+
+    [Fact]
+    public void AnOrderTypedOverTheGamesTextIsAskedOnTheConfirmPageWithItsAmount()
+    {
+        var game = With.AtMenu("Operator");
+        foreach (string id in new[] { "a1", "b2", "c3" }) game.Do("save " + id);
+        game.Do("cassettes");
+        game.Do("buy flashlight");
+        Play.Shows(game, "> CONFIRM");
+        game.Do("click [ + ]");
+        Play.Shows(game, "$30");
+        game.Do("click [ CONFIRM ]");
+        Play.Shows(game, "> RECEIPT");
+        Assert.Equal(2, game.Terminal.numberOfItemsInDropship);
+    }
 }
