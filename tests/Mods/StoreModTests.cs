@@ -36,7 +36,7 @@ public class StoreModTests
     }
 
     [Fact]
-    public void AnOrderTypedOverTheGamesTextIsAskedOnTheConfirmPageWithItsAmount()
+    public void AnOrderTypedOverTheGamesTextIsAskedOnTheConfirmPageWithItsAmountOrWarranty()
     {
         var game = With.AtMenu("Operator");
         foreach (string id in new[] { "a1", "b2", "c3" }) game.Do("save " + id);
@@ -48,5 +48,9 @@ public class StoreModTests
         game.Do("click [ CONFIRM ]");
         Play.Shows(game, "> RECEIPT");
         Assert.Equal(2, game.Terminal.numberOfItemsInDropship);
+        game.Terminal.hasWarrantyTicket = true;
+        game.Do("cassettes");
+        game.Do("buy cruiser");
+        Play.Shows(game, "Covered by your warranty");
     }
 }
