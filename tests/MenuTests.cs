@@ -189,4 +189,23 @@ public class MenuTests
         game.Do("wait 0.1");
         Play.Shows(game, "> moo");
     }
+
+    [Fact]
+    public void ThePointerFollowsTheMouseAtTheCursorSpeed()
+    {
+        Play.AtMenu();
+        UnityEngine.Transform pointer = System.Linq.Enumerable.First(UnityEngine.Resources.FindObjectsOfTypeAll<UnityEngine.UI.RawImage>(),
+            image => image.name == "ClickableTerminalCursor").transform;
+        float Moved()
+        {
+            float from = pointer.position.x;
+            UnityEngine.InputSystem.Mouse.current.delta.SetValue(new UnityEngine.Vector2(10, 0));
+            UnityEngine.Frames.Run(1);
+            return pointer.position.x - from;
+        }
+        float once = Moved();
+        Assert.True(once > 0);
+        Settings.CursorSpeed.Value = 2;
+        Assert.Equal(once * 2, Moved(), 3);
+    }
 }
