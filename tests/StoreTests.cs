@@ -39,6 +39,17 @@ public class StoreTests
     }
 
     [Fact]
+    public void TheSidebarLeavesOutTheHiddenSections()
+    {
+        var game = Play.AtMenu();
+        Settings.HiddenStoreCategories.Value = "suits, Vehicles";
+        game.Do("click STORE");
+        Play.Shows(game, "DECORATIONS");
+        Play.Hides(game, "SUITS");
+        Play.Hides(game, "VEHICLES");
+    }
+
+    [Fact]
     public void BuyNowOrdersThePickedItemAfterItsWindow()
     {
         var game = Play.AtMenu();
