@@ -259,8 +259,7 @@ public static class World
         Pair(info, noun, about);
         Pair(simulate, noun, Node(noun + "Simulate", "Simulating arrival to " + name + "\nAnalyzing potential remnants found on surface.\n\n"
             + "* Catastrophic failure // Chance: " + (2 + id) + "%\n* Landing gear jam // Chance: " + (10 + id * 3) + "%\n* Smooth landing // Chance: " + (88 - id * 4) + "%\n\n"));
-        if (terminal.terminalNodes.allKeywords.Length > 0)
-            terminal.terminalNodes.allKeywords = terminal.terminalNodes.allKeywords.Concat(Keywords.Except(terminal.terminalNodes.allKeywords)).ToArray();
+        Join(terminal);
         return level;
     }
 
@@ -384,6 +383,13 @@ public static class World
         Word("bestiary", Node("Bestiary", "BESTIARY\n\nTo access a creature file, type \"INFO\" after its name.\n---------------------------------\n\n[currentScannedEnemiesList]\n\n"));
     }
 
+    // Words made after the terminal was built join the running terminal.
+    private static void Join(Terminal terminal)
+    {
+        if (terminal.terminalNodes.allKeywords.Length > 0)
+            terminal.terminalNodes.allKeywords = terminal.terminalNodes.allKeywords.Concat(Keywords.Except(terminal.terminalNodes.allKeywords)).ToArray();
+    }
+
     /// <summary>A creature living on a moon, with its file and its info word; as the game's own are made, and as a mod adds one.</summary>
     public static EnemyType AddCreature(Terminal terminal, string name, string noun, bool outside, float power, int hp, SelectableLevel level)
     {
@@ -406,8 +412,7 @@ public static class World
         terminal.enemyFiles.Add(file);
         Pair(info, noun, file, true);
         (outside ? level.OutsideEnemies : level.Enemies).Add(new SpawnableEnemyWithRarity { enemyType = type, rarity = 30 });
-        if (terminal.terminalNodes.allKeywords.Length > 0)
-            terminal.terminalNodes.allKeywords = terminal.terminalNodes.allKeywords.Concat(Keywords.Except(terminal.terminalNodes.allKeywords)).ToArray();
+        Join(terminal);
         return type;
     }
 

@@ -141,8 +141,7 @@ namespace InteractiveTerminalAPI.UI
         [HarmonyPrefix, HarmonyPatch("ParsePlayerSentence")]
         private static bool Parsing(Terminal __instance, ref TerminalNode __result)
         {
-            string text = __instance.screenText.text, typed = text.Substring(Math.Max(0, text.Length - __instance.textAdded)).Trim().ToLowerInvariant();
-            if (!registeredApplications.TryGetValue(typed, out starting)) return true;
+            if (!registeredApplications.TryGetValue(StandIns.Words.Typed(__instance).ToLowerInvariant(), out starting)) return true;
             __result = __instance.terminalNodes.specialNodes[13];
             return false;
         }

@@ -163,11 +163,11 @@ namespace com.github.zehsteam.SellMyScrap.Managers
     public static class SellManager
     {
         private static ScrapToSell selling;
-        private static SellType kind;
 
         public static ScrapToSell SetScrapToSell(List<ItemData> items) => selling = new ScrapToSell { ItemDataList = items };
 
-        public static void CreateSellRequest(SellType sellType, int value, int requestedValue, ConfirmationStatus status, int from, int to) => kind = sellType;
+        /// <summary>The request waits for its confirmation; what it sells is what SetScrapToSell set.</summary>
+        public static void CreateSellRequest(SellType sellType, int value, int requestedValue, ConfirmationStatus status, int from, int to) { }
 
         /// <summary>Sells what is set: the Company pays its rate, which counts to the quota, and the scrap is gone.</summary>
         public static string ConfirmSellRequest()

@@ -74,7 +74,8 @@ namespace StandIns
             return true;
         }
 
-        private static string Typed(Terminal terminal)
+        /// <summary>What was typed on the terminal's input line, trimmed.</summary>
+        public static string Typed(Terminal terminal)
         {
             string text = terminal.screenText.text;
             return text.Substring(Math.Max(0, text.Length - terminal.textAdded)).Trim();
