@@ -58,6 +58,10 @@ namespace Dawn
             });
         }
 
-        private void OnDestroy() => LethalContent.Moons = null;
+        private void OnDestroy()
+        {
+            LethalContent.Moons = null;
+            LethalContent.Enemies = null;
+        }
     }
 }
