@@ -193,9 +193,7 @@ public class MenuTests
     [Fact]
     public void ThePointerFollowsTheMouseAtTheCursorSpeed()
     {
-        Play.AtMenu();
-        UnityEngine.Transform pointer = System.Linq.Enumerable.First(UnityEngine.Resources.FindObjectsOfTypeAll<UnityEngine.UI.RawImage>(),
-            image => image.name == "ClickableTerminalCursor").transform;
+        UnityEngine.Transform pointer = Play.AtMenu().Pointer();
         float Moved()
         {
             float from = pointer.position.x;

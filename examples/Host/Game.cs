@@ -153,7 +153,8 @@ public class Game
         }
     }
 
-    private Transform Pointer() => Resources.FindObjectsOfTypeAll<UnityEngine.UI.RawImage>()
+    /// <summary>The plugin's pointer on the terminal.</summary>
+    public Transform Pointer() => Resources.FindObjectsOfTypeAll<UnityEngine.UI.RawImage>()
         .First(image => image.gameObject.name == "ClickableTerminalCursor").transform;
 
     /// <summary>The world point in the middle of the drawn words: the shortest text that holds them, the one drawn on top first.</summary>
