@@ -743,6 +743,7 @@ namespace ClickableTerminal
                 }
                 if (Handled.Contains(command))
                 {
+                    entry.Click = () => Commands.Submit(terminal, command);
                     page.Entries.Add(entry);
                 }
                 else

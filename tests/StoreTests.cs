@@ -113,6 +113,24 @@ public class StoreTests
     }
 
     [Fact]
+    public void DecorationsOnOfferPicksThatManyFromTheRoundsSeed()
+    {
+        var game = Play.AtMenu();
+        Settings.DecorationsOnOffer.Value = 3;
+        string[] Rotation(int seed)
+        {
+            StartOfRound.Instance.randomMapSeed = seed;
+            game.Terminal.RotateShipDecorSelection();
+            return game.Terminal.ShipDecorSelection.Select(node => node.creatureName).OrderBy(name => name).ToArray();
+        }
+        string[] first = Rotation(1), second = Rotation(2);
+        Assert.Equal(3, first.Length);
+        Assert.Equal(3, second.Length);
+        Assert.NotEqual(first, second);
+        Assert.Equal(first, Rotation(1));
+    }
+
+    [Fact]
     public void TheCartKeepsWithinTheCreditsAndTheDropshipsPlaces()
     {
         var game = Play.AtMenu();

@@ -143,8 +143,9 @@ internal static class WeatherForecast
 				// The dice read Initial, then Level, then Current.
 				if (allTypes.Invoke(null, [level, entry]) is not IDictionary all3) continue;
 				int by = all3.Contains(initial) ? (int)all3[initial] : 0, login = all3.Contains(level2) ? (int)all3[level2] : 0, now2 = all3.Contains(current2) ? (int)all3[current2] : 0;
-				total += by + login + now2;
-				weighted.Add((entry, now2 != 0 ? now2 : login != 0 ? login : by));
+				int weight = now2 != 0 ? now2 : login != 0 ? login : by;
+				total += weight;
+				weighted.Add((entry, weight));
 			}
 			if (total <= 0) return false;
 

@@ -39,7 +39,8 @@ internal static class TerminalPatches
     private static void Begun(Terminal __instance) => Navigator.Reopen(__instance);
 
     // With ManageDecorations on, and StoreRotationConfig not deciding, the rotation puts DecorationsOnOffer of the
-    // decorations and suits on sale: -1 every one, 0 leaves the game's own choice.
+    // decorations and suits on sale: -1 every one, 0 leaves the game's own choice. The N are picked at random from the
+    // round's shared seed, so that every player's game puts the same ones on sale.
     [HarmonyPostfix, HarmonyPatch(nameof(Terminal.RotateShipDecorSelection))]
     private static void Rotated(Terminal __instance)
     {
@@ -47,8 +48,13 @@ internal static class TerminalPatches
         if (!Settings.ManageDecorations.Value || StoreRotationCompat.Installed || wanted == 0 || StartOfRound.Instance == null) return;
         var offered = StartOfRound.Instance.unlockablesList.unlockables.FindAll(unlockable =>
             unlockable.shopSelectionNode != null && !unlockable.alwaysInStock && !unlockable.hasBeenUnlockedByPlayer);
+        var random = new System.Random(StartOfRound.Instance.randomMapSeed);
         __instance.ShipDecorSelection.Clear();
-        foreach (UnlockableItem unlockable in offered)
-            if (wanted < 0 || __instance.ShipDecorSelection.Count < wanted) __instance.ShipDecorSelection.Add(unlockable.shopSelectionNode);
+        while (offered.Count > 0 && (wanted < 0 || __instance.ShipDecorSelection.Count < wanted))
+        {
+            int pick = wanted < 0 ? 0 : random.Next(offered.Count);
+            __instance.ShipDecorSelection.Add(offered[pick].shopSelectionNode);
+            offered.RemoveAt(pick);
+        }
     }
 }

@@ -18,10 +18,17 @@ namespace WeatherRegistry
             string asked = Words.Rest(typed).ToLowerInvariant();
             SelectableLevel level = StartOfRound.Instance.levels.FirstOrDefault(each => asked.Length > 0 && each.PlanetName.ToLowerInvariant().Contains(asked));
             if (level == null) return "No moon called " + asked + ".";
-            int total = WeatherManager.GetWeathers().Sum(weather => WeightsManager.GetWeatherWeightsAllTypes(level, weather).Values.Sum());
+            int total = WeatherManager.GetWeathers().Sum(weather => Weight(level, weather));
             return "Forecasting weather for " + level.PlanetName.Substring(level.PlanetName.IndexOf(' ') + 1) + "\n\n" + string.Join("\n",
-                WeatherManager.GetWeathers().Select(weather => "* " + weather.Name + "  " + (WeightsManager.GetWeatherWeightsAllTypes(level, weather).Values.Sum() * 100 / total) + "%"));
+                WeatherManager.GetWeathers().Select(weather => "* " + weather.Name + "  " + (Weight(level, weather) * 100 / total) + "%"));
         }));
+
+        // The weight the dice read for a weather: the first that is set of after today's weather, the moon's and its own.
+        private static int Weight(SelectableLevel level, Weather weather)
+        {
+            var weights = WeightsManager.GetWeatherWeightsAllTypes(level, weather);
+            return new[] { WeatherWeightType.WeatherToWeather, WeatherWeightType.Level, WeatherWeightType.Default }.Select(type => weights[type]).FirstOrDefault(weight => weight != 0);
+        }
     }
 
     public class Weather

@@ -28,7 +28,7 @@ public class ModPagesTests
         var game = With.AtMenu("TooManyEmotes");
         game.Do("click MODS");
         Play.Shows(game, "To buy emotes.");
-        game.Do("emotes");
+        game.Do("click EMOTES");
         Play.Shows(game, "> EMOTES");
         game.Do("click Dance");
         Assert.Equal(20, game.Terminal.groupCredits);

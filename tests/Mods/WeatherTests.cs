@@ -1,3 +1,6 @@
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace ClickableTerminal.Tests;
@@ -9,13 +12,16 @@ public class WeatherTests
     public void TheForecastWindowGivesTomorrowsOddsAndTheScrapMultipliers()
     {
         var game = With.AtMenu("WeatherRegistry");
-        StartOfRound.Instance.levels[2].currentWeather = LevelWeatherType.Eclipsed;
+        StartOfRound.Instance.levels[2].currentWeather = LevelWeatherType.Stormy;
         game.Do("click MOONS");
         game.Do("click Vow");
         game.Do("click FORECAST");
         Play.Shows(game, "FORECAST: VOW");
-        Play.Shows(game, "SCRAP AMOUNTx1.3");
-        Play.Shows(game, "Clear 44.4%");
+        Play.Shows(game, "SCRAP VALUEx1.2");
+        // Each weather's share is the weight the dice read: Stormy's after today's Stormy, 15 of 100 + 20 + 50 + 15 + 25.
+        Play.Shows(game, "Stormy  7.1%");
+        string odds = TMPro.TMP_Text.Plain(Window.Open.Text).Split("TOMORROW")[1].Split("NEVER HERE")[0];
+        Assert.Equal(100, Regex.Matches(odds, @"([\d.]+)%").Sum(match => double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture)), 0.2);
         Play.Shows(game, "Foggy, Eclipsed");
     }
 
