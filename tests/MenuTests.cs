@@ -182,12 +182,16 @@ public class MenuTests
     public void ATypedKeyHidesThePointerAndTheFooterShowsTheTypedLine()
     {
         var game = Play.AtMenu();
-        game.Do("click STORAGE");
+        game.Do("click STORE");
+        game.Do("click [+]");
         game.Do("key M");
         Assert.Contains("[pointer hidden]", game.Screen());
         game.Terminal.screenText.text += "moo";
         game.Do("wait 0.1");
         Play.Shows(game, "> moo");
+        game.Do("click [+]");   // where the pointer rests: the mouse's move shows it, and the click lands
+        Play.Shows(game, "2 / 12");
+        Cart.Clear();
     }
 
     [Fact]

@@ -40,14 +40,14 @@ public class Game
         return game;
     }
 
-    /// <summary>The stand-in of another mod, by its name, GUID or class name (see stubs/Mods).</summary>
+    /// <summary>The stand-in of another mod, by its name, GUID or class name, spaces ignored (see stubs/Mods).</summary>
     /// <remarks>A mod in an assembly of its own, named as the mod without spaces, is loaded only when it is asked for.</remarks>
     public static Type Mod(string name)
     {
-        Assembly mods = File.Exists(Path.Combine(AppContext.BaseDirectory, name.Replace(" ", "") + ".dll"))
-            ? Assembly.Load(name.Replace(" ", "")) : typeof(StandIns.Words).Assembly;
+        name = name.Replace(" ", "");
+        Assembly mods = File.Exists(Path.Combine(AppContext.BaseDirectory, name + ".dll")) ? Assembly.Load(name) : typeof(StandIns.Words).Assembly;
         return mods.GetTypes().FirstOrDefault(type => type.GetCustomAttribute<BepInPlugin>() is BepInPlugin plugin
-            && new[] { plugin.Name, plugin.GUID, type.Name }.Any(each => string.Equals(each, name, StringComparison.OrdinalIgnoreCase)))
+            && new[] { plugin.Name, plugin.GUID, type.Name }.Any(each => string.Equals(each.Replace(" ", ""), name, StringComparison.OrdinalIgnoreCase)))
             ?? throw new ArgumentException("No stand-in for the mod " + name);
     }
 
@@ -143,7 +143,11 @@ public class Game
         for (int step = 0; step < 12; step++)
         {
             Vector3 off = target - pointer.position;
-            if (off.sqrMagnitude < 0.25f && step > 0) break;
+            if (off.sqrMagnitude < 0.25f)
+            {
+                if (step > 0) break;
+                off.x += 1;   // a player moves the mouse to click, which shows a pointer hidden by typing
+            }
             Vector3 before = pointer.position;
             Mouse.current.delta.SetValue(new Vector2(off.x, off.y) / ratio);
             Frames.Run(1);

@@ -9,7 +9,13 @@ using Host;
 string root = args.Length > 0 && !args[0].StartsWith("--") ? args[0] : Path.Combine(Path.GetTempPath(), "ClickableTerminalGame");
 BepInEx.Logging.Logger.ToConsole = args.Contains("--log");
 int mods = Array.IndexOf(args, "--mods");
-Type[] installed = mods >= 0 && mods + 1 < args.Length ? args[mods + 1].Split(',').Select(Game.Mod).ToArray() : new Type[0];
+Type[] installed;
+try { installed = mods >= 0 && mods + 1 < args.Length ? args[mods + 1].Split(',').Select(Game.Mod).ToArray() : new Type[0]; }
+catch (ArgumentException error)
+{
+    Console.WriteLine(error.Message);
+    return 1;
+}
 Game game = Game.Start(root, installed);
 Console.WriteLine(game.Screen());
 for (string line; (line = Console.ReadLine()) != null;)
@@ -20,3 +26,4 @@ for (string line; (line = Console.ReadLine()) != null;)
     Console.WriteLine("--- " + line);
     Console.WriteLine(game.Screen());
 }
+return 0;

@@ -6,7 +6,7 @@ using LethalCompanyInputUtils.Glyphs;
 namespace LethalCompanyInputUtils
 {
     [BepInPlugin("com.rune580.LethalCompanyInputUtils", "LethalCompanyInputUtils", "0.7.7")]
-    public class LethalCompanyInputUtilsPlugin : BaseUnityPlugin
+    public class InputUtils : BaseUnityPlugin
     {
         private void Awake() => ControllerGlyph.Load("<Gamepad>/buttonSouth", "<Gamepad>/buttonWest", "<Gamepad>/buttonNorth", "<Gamepad>/buttonEast", "<Gamepad>/select");
     }
