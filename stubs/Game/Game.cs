@@ -164,6 +164,7 @@ public class RadarBoosterItem : GrabbableObject
     public int Pings { get; private set; }
     public void Ping() => Pings++;
     public void Flash() => flashCooldown = 5f;
+    private void Update() { if (flashCooldown >= 0f) flashCooldown -= Time.deltaTime; }
 }
 
 public class BuyableVehicle
@@ -257,12 +258,18 @@ public class ShipTeleporter : NetworkBehaviour
     public bool isInverseTeleporter;
     public InteractTrigger buttonTrigger;
     public int Teleports { get; private set; }
+    private float charging;
     private void Awake() { }
     public void PressTeleportButtonOnLocalClient()
     {
         if (buttonTrigger != null && !buttonTrigger.interactable) return;
         Teleports++;
-        if (buttonTrigger != null) buttonTrigger.interactable = false;   // charging
+        if (buttonTrigger != null) buttonTrigger.interactable = false;   // charging: 10 seconds, the inverse one 210
+        charging = isInverseTeleporter ? 210f : 10f;
+    }
+    private void Update()
+    {
+        if (buttonTrigger != null && !buttonTrigger.interactable && (charging -= Time.deltaTime) <= 0) buttonTrigger.interactable = true;
     }
 }
 
@@ -318,6 +325,7 @@ public class StartOfRound : NetworkBehaviour
         inShipPhase = false;
         shipHasLanded = true;
         hangarDoorsClosed = false;
+        if (TimeOfDay.Instance != null) TimeOfDay.Instance.normalizedTimeOfDay = 0f;
         RoundManager.Instance?.SpawnEnemies(currentLevel);
     }
 
@@ -329,6 +337,7 @@ public class StartOfRound : NetworkBehaviour
         gameStats.daysSpent++;
         if (TimeOfDay.Instance != null) TimeOfDay.Instance.daysUntilDeadline--;
         RoundManager.Instance?.DespawnEnemies();
+        GameNetworkManager.Instance?.SaveGame();   // back in orbit at the end of the day
     }
 
     public void ManuallyEjectPlayersServerRpc() => EjectedCrew = true;
@@ -375,6 +384,13 @@ public class TimeOfDay : NetworkBehaviour
     public float normalizedTimeOfDay;
     public int numberOfHours = 18;
     private void Awake() => Instance = this;
+
+    // While landed, the day's time passes: an hour is 100 seconds.
+    private void Update()
+    {
+        if (StartOfRound.Instance != null && StartOfRound.Instance.shipHasLanded)
+            normalizedTimeOfDay = Mathf.Min(1f, normalizedTimeOfDay + Time.deltaTime / (100f * numberOfHours));
+    }
 }
 
 public class GameNetworkManager : MonoBehaviour
@@ -384,7 +400,12 @@ public class GameNetworkManager : MonoBehaviour
     public string currentSaveFileName = "LCSaveFile1";
     public bool isHostingGame = true;
     private void Awake() => Instance = this;
-    public void SaveGame() { }
+    /// <summary>The host's game is saved: the group's credits, under GroupCredits in the save file.</summary>
+    public void SaveGame()
+    {
+        Terminal terminal = UnityEngine.Object.FindObjectOfType<Terminal>();
+        if (isHostingGame && terminal != null) ES3.Save("GroupCredits", terminal.groupCredits, currentSaveFileName);
+    }
     public void Disconnect() { }
 }
 

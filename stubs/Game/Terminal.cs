@@ -61,6 +61,9 @@ public class Terminal : MonoBehaviour
         screenText.onSubmit += _ => OnSubmit();
     }
 
+    // The readout at the top right shows the group's credits as they change.
+    private void Update() { if (topRightText != null) topRightText.text = "$" + groupCredits; }
+
     /// <summary>What the player types adds to the text; the count of it is what OnSubmit reads.</summary>
     public void OnTextChanged(string newText)
     {

@@ -37,6 +37,7 @@ public static class World
         round.shipRoomLights = new GameObject("ShipLights").AddComponent<ShipLights>();
 
         Terminal terminal = Screen(player);
+        terminal.groupCredits = ES3.Load("GroupCredits", network.currentSaveFileName, 60);
         Nodes(terminal);
         Moons(terminal, round);
         Store(terminal, round);
@@ -113,7 +114,6 @@ public static class World
         terminal.topRightText = new GameObject("CreditsText", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         Stretch(terminal.topRightText.transform, boxRect);
         terminal.topRightText.fontSize = 22;
-        terminal.topRightText.text = "$60";
         terminal.playerScreenTexHighRes = new RenderTexture(860, 520, 24);
         return terminal;
     }

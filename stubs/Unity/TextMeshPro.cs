@@ -55,7 +55,7 @@ namespace TMPro
     {
         /// <summary>The stand-in's measure: each character's advance and each line's height, as parts of the font size.</summary>
         public const float Advance = 0.6f, LineHeight = 1.25f;
-        private static readonly Regex Tags = new Regex("<[^>]*>");
+        private static readonly Regex Tags = new Regex("<noparse>(.*?)</noparse>|<[^>]*>", RegexOptions.Singleline);
 
         public virtual string text { get; set; } = "";
         public float fontSize { get; set; } = 36f;
@@ -72,8 +72,8 @@ namespace TMPro
         public TMP_FontAsset font { get; set; }
         public TMP_SpriteAsset spriteAsset { get; set; }
 
-        /// <summary>The text as drawn: rich-text tags take no room.</summary>
-        public static string Plain(string text) => Tags.Replace(text ?? "", "");
+        /// <summary>The text as drawn: rich-text tags take no room, and what stands inside noparse stays as written.</summary>
+        public static string Plain(string text) => Tags.Replace(text ?? "", tag => tag.Groups[1].Value);
 
         private float Width => rectTransform.rect.width - margin.x - margin.z;
 
