@@ -9,7 +9,7 @@ public class MenuTests
     public void MainMenuListsThePagesBesideTheStatusOfTheWorld()
     {
         var game = Play.AtMenu();
-        foreach (string entry in new[] { "MOONS", "STORE", "BESTIARY", "STORAGE", "OTHER", "STATUS", "$0 / $130", "3 days", "In orbit", "Experimentation", "$245", "$60" })
+        foreach (string entry in new[] { "MOONS", "STORE", "BESTIARY", "STORAGE", "OTHER", "STATUS", "$0 / $130", "3 days", "In orbit", "Experimentation", "$255", "$60" })
             Play.Shows(game, entry);
         Play.Hides(game, "MODS");
     }
@@ -137,15 +137,15 @@ public class MenuTests
     public void ALongListScrollsByWheelAndScrollbarAndItsTextSizeChanges()
     {
         var game = ScanningBolts();
-        Play.Shows(game, "1-18 / 43");
+        Play.Shows(game, "1-18 / 45");
         game.Do("wheel -2");
-        Play.Shows(game, "5-22 / 43");
+        Play.Shows(game, "5-22 / 45");
         game.Do("drag -150");
-        Play.Shows(game, "19-36 / 43");
+        Play.Shows(game, "19-36 / 45");
         game.Do("click +");
-        Play.Shows(game, "1-17 / 43");
+        Play.Shows(game, "1-17 / 45");
         game.Do("click -");
-        Play.Shows(game, "1-18 / 43");
+        Play.Shows(game, "1-18 / 45");
     }
 
     [Fact]
@@ -173,7 +173,7 @@ public class MenuTests
     {
         var game = ScanningBolts();
         game.Do("pad rt");
-        Play.Hides(game, "1-18 / 43");
+        Play.Hides(game, "1-18 / 45");
         game.Do("pad select");
         Play.Shows(game, "MAIN MENU");
     }

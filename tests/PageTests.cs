@@ -57,7 +57,7 @@ public class PageTests
         var game = Play.AtMenu();
         game.Do("scan");
         Play.Shows(game, "Cash register");
-        Play.Shows(game, "$245");
+        Play.Shows(game, "$255");
         Play.Hides(game, "Airhorn");
     }
 

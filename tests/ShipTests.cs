@@ -79,7 +79,7 @@ public class ShipTests
         GrabbableObject register = UnityEngine.Object.FindObjectsOfType<GrabbableObject>().First(item => item.name == "Cash register");
         GameNetworkManager.Instance.localPlayerController.SetItemInElevator(false, false, register);
         game.Do("wait 1");
-        Play.Shows(game, "$" + (245 - register.scrapValue));
+        Play.Shows(game, "$" + (255 - register.scrapValue));
     }
 
     [Fact]

@@ -107,6 +107,8 @@ public class EnemyAI : NetworkBehaviour
     public int enemyHP = 3;
     public bool isOutside;
     public bool isEnemyDead;
+    public float stunNormalizedTimer;   // the stun left, running down with the frames' time
+    private void Update() { if (stunNormalizedTimer > 0f) stunNormalizedTimer -= Time.deltaTime; }
 }
 
 public class ScanNodeProperties : MonoBehaviour
@@ -442,6 +444,7 @@ public static class ES3
     public static T Load<T>(string key, string filePath, T defaultValue) =>
         Read(filePath).TryGetValue(key, out string text) ? (T)Convert.ChangeType(text, typeof(T)) : defaultValue;
     public static bool KeyExists(string key, string filePath) => Read(filePath).ContainsKey(key);
+    public static void DeleteFile(string filePath) => File.Delete(PathOf(filePath));
 }
 
 namespace GameNetcodeStuff

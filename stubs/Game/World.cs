@@ -451,15 +451,20 @@ public static class World
 
         RoundManager.Instance.spawnedScrapContainer = new GameObject("Environment").transform;
         RoundManager.Instance.spawnedScrapContainer.gameObject.SetActive(false);   // the moon's scrap is there once the ship lands
+        // Two bones too, small scrap of one kind such as TooMuchScrap merges.
+        var kinds = new Dictionary<string, Item>();
         foreach (var (name, value, inShip, twoHanded) in new[] { ("Large axle", 45, true, true), ("Golden cup", 80, true, false), ("Cash register", 120, true, true),
-                     ("Magnifying glass", 60, false, false), ("Airhorn", 52, false, false) })
+                     ("Bone", 4, true, false), ("Bone", 6, true, false), ("Magnifying glass", 60, false, false), ("Airhorn", 52, false, false) })
         {
-            var item = ScriptableObject.CreateInstance<Item>();
-            item.name = item.itemName = name;
-            item.isScrap = true;
-            item.minValue = value / 2;
-            item.maxValue = value * 2;
-            item.twoHanded = twoHanded;
+            if (!kinds.TryGetValue(name, out Item item))
+            {
+                kinds[name] = item = ScriptableObject.CreateInstance<Item>();
+                item.name = item.itemName = name;
+                item.isScrap = true;
+                item.minValue = value / 2;
+                item.maxValue = value * 2;
+                item.twoHanded = twoHanded;
+            }
             var scrap = new GameObject(name).AddComponent<GrabbableObject>();
             scrap.itemProperties = item;
             scrap.scrapValue = value;

@@ -1,6 +1,6 @@
-// Stand-in for DawnLib (XuXiaolan): its registries of moons and creatures, each under a namespaced key and with tags.
-// The game's own are registered under lethal_company, tagged by what the world says of them (the moon's risk, the
-// creature's habitat); other mods register theirs with Register.
+// Stand-in for DawnLib (XuXiaolan): its registries of moons and creatures, each under a namespaced key, the moons with
+// tags. The game's own are registered under lethal_company, the moons tagged by their risk; other mods register their
+// moons with Register.
 using System.Collections.Generic;
 using System.Linq;
 using BepInEx;

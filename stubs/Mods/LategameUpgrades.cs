@@ -1,13 +1,16 @@
 // Stand-in for Lategame Upgrades (malco): its Interactive Terminal API applications (the `lgu` upgrade store in two
 // pages, `contracts`, and `extend deadline` with a counter of days) while that API is installed, and its words for the
 // contracts: `demon` and `demon <name>` for the exorcism, `lookup <serial>` for the defusal, `bruteforce <ip>` for the
-// data retrieval; and `lategame`, `interns`, `atk` and `cd`.
+// data retrieval; and `lategame`, `interns` (a dead player's place taken by an intern, for credits), `atk` (the
+// Discombobulator stuns the creatures outside, then charges) and `cd` (how long it still charges).
 using System.Collections.Generic;
 using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
+using GameNetcodeStuff;
 using InteractiveTerminalAPI.UI;
 using StandIns;
+using UnityEngine;
 
 namespace MoreShipUpgrades
 {
@@ -18,11 +21,15 @@ namespace MoreShipUpgrades
         internal static string Contract;
         private static readonly string[] Demons = { "Baal", "Lilith", "Astaroth" };
         private static readonly string[] Rite = { "Candle", "Salt", "Bell", "Bone", "Mirror" };
+        private const int InternPrice = 1000;
+        private const float StunSeconds = 7f, ChargeSeconds = 120f;
+        private static float charged;
 
         private void Awake()
         {
             Levels.Clear();
             Contract = null;
+            charged = 0f;
             Words.OnTerminal(this, terminal =>
             {
                 if (Chainloader.PluginInfos.ContainsKey("WhiteSpike.InteractiveTerminalAPI"))
@@ -49,11 +56,29 @@ namespace MoreShipUpgrades
                 Words.Add(terminal, "bruteforce", typed => Words.Rest(typed).Length == 0 ? "Type the laptop's IP address after bruteforce."
                     : "Connected to " + Words.Rest(typed) + ".\nUsername: admin\nPassword: " + string.Concat(Words.Rest(typed).Where(char.IsDigit).Reverse()));
                 Words.Add(terminal, "lategame", typed => "Lategame Upgrades: upgrades for the ship and the crew, and contracts.\nType lgu for the store.");
-                Words.Add(terminal, "interns", typed => "No one on the crew is dead. Interns replace the dead.");
-                Words.Add(terminal, "atk", typed => Levels.ContainsKey("Discombobulator") ? "Stunned the creatures nearby." : "You need the Discombobulator.");
-                Words.Add(terminal, "cd", typed => "The Discombobulator is ready.");
+                Words.Add(terminal, "interns", typed =>
+                {
+                    PlayerControllerB dead = Object.FindObjectsOfType<PlayerControllerB>().FirstOrDefault(player => player.isPlayerDead);
+                    if (dead == null) return "No one on the crew is dead. Interns replace the dead.";
+                    if (terminal.groupCredits < InternPrice) return "An intern costs $" + InternPrice + ".";
+                    terminal.groupCredits -= InternPrice;
+                    dead.isPlayerDead = false;
+                    return "An intern takes " + dead.playerUsername + "'s place.";
+                });
+                Words.Add(terminal, "atk", typed =>
+                {
+                    if (!Levels.ContainsKey("Discombobulator")) return "You need the Discombobulator.";
+                    if (Time.time < charged) return Charging();
+                    charged = Time.time + ChargeSeconds;
+                    var outside = RoundManager.Instance.SpawnedEnemies.Where(enemy => enemy != null && enemy.isOutside && !enemy.isEnemyDead).ToList();
+                    foreach (EnemyAI enemy in outside) enemy.stunNormalizedTimer = StunSeconds;
+                    return "Stunned " + outside.Count + " creatures nearby.";
+                });
+                Words.Add(terminal, "cd", typed => Time.time < charged ? Charging() : "The Discombobulator is ready.");
             });
         }
+
+        private static string Charging() => "The Discombobulator is charging: " + Mathf.CeilToInt(charged - Time.time) + " seconds left.";
     }
 
     /// <summary>The upgrade store: two pages of upgrades, each submitted to buy a level.</summary>

@@ -34,7 +34,7 @@ namespace ScrapBank
             asked = null;
             listed.Clear();
             if (words[0] == "bank") return "=== SCRAP BANK ===\nScrap money: $" + ScrapBankManager.Balance;
-            if (words[0] == "sell") return Sell(verb == "quota" ? TimeOfDay.Instance.profitQuota - TimeOfDay.Instance.quotaFulfilled
+            if (words[0] == "sell") return Sell(verb == "quota" ? Mathf.CeilToInt((TimeOfDay.Instance.profitQuota - TimeOfDay.Instance.quotaFulfilled) / StartOfRound.Instance.companyBuyingRate)
                 : verb == "all" ? ScrapBankManager.Balance : int.TryParse(verb, out int amount) ? amount : 0);
             if (verb == "" || verb == "list")
             {

@@ -45,8 +45,8 @@ namespace com.github.zehsteam.SellMyScrap
             if (!SellCommand.CanUseCommand(out TerminalNode refused)) return refused.displayText;
             string what = Words.Rest(typed.Replace("sell-", "sell "));
             List<ItemData> chosen;
-            if (what == "quota") chosen = ScrapHelper.Worth(TimeOfDay.Instance.profitQuota - TimeOfDay.Instance.quotaFulfilled);
-            else if (what == "all") chosen = ScrapHelper.InShip();
+            if (what == "quota") what = (TimeOfDay.Instance.profitQuota - TimeOfDay.Instance.quotaFulfilled).ToString();
+            if (what == "all") chosen = ScrapHelper.InShip();
             else if (what == "list") chosen = ScrapHelper.GetAllScrapByItemNames(SellList.Split(','), false, false, false);
             else if (what.StartsWith("item ")) chosen = ScrapHelper.GetAllScrapByItemNames(new[] { Words.Rest(what) }, false, false, false);
             else if (int.TryParse(what, out int amount)) chosen = ScrapHelper.Worth(Mathf.CeilToInt(amount / StartOfRound.Instance.companyBuyingRate));
@@ -162,25 +162,30 @@ namespace com.github.zehsteam.SellMyScrap.Managers
 {
     public static class SellManager
     {
-        private static ScrapToSell selling;
+        private static ScrapToSell selling, requested;
+        private static int requestedValue;
 
         public static ScrapToSell SetScrapToSell(List<ItemData> items) => selling = new ScrapToSell { ItemDataList = items };
 
-        /// <summary>The request waits for its confirmation; what it sells is what SetScrapToSell set.</summary>
-        public static void CreateSellRequest(SellType sellType, int value, int requestedValue, ConfirmationStatus status, int from, int to) { }
+        /// <summary>A request to sell the scrap set by SetScrapToSell, worth value, waits for its confirmation.</summary>
+        public static void CreateSellRequest(SellType sellType, int value, int requestedValue, ConfirmationStatus status, int from, int to)
+        {
+            requested = selling;
+            SellManager.requestedValue = value;
+        }
 
-        /// <summary>Sells what is set: the Company pays its rate, which counts to the quota, and the scrap is gone.</summary>
+        /// <summary>Sells what the request waiting asks: the Company pays its rate, which counts to the quota, and the scrap is gone.</summary>
         public static string ConfirmSellRequest()
         {
             CommandManager.AwaitingConfirmationCommand = null;
-            if (selling == null) return "Nothing to sell.";
-            int paid = (int)(selling.TotalScrapValue * StartOfRound.Instance.companyBuyingRate);
+            if (requested == null) return "Nothing to sell.";
+            int paid = (int)(requestedValue * StartOfRound.Instance.companyBuyingRate);
             Terminal terminal = Object.FindObjectOfType<Terminal>();
             terminal.groupCredits += paid;
             TimeOfDay.Instance.quotaFulfilled += paid;
-            foreach (ItemData item in selling.ItemDataList) Object.Destroy(item.GrabbableObject.gameObject);
-            string sold = "Sold " + selling.ItemDataList.Count + " items for $" + paid + ".";
-            selling = null;
+            foreach (ItemData item in requested.ItemDataList) Object.Destroy(item.GrabbableObject.gameObject);
+            string sold = "Sold " + requested.ItemDataList.Count + " items for $" + paid + ".";
+            requested = null;
             return sold;
         }
     }

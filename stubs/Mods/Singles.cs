@@ -1,5 +1,6 @@
-// Stand-ins for three mods of a single word each: ExtraDaysToDeadline (`buyday`), TooMuchScrap (`merge`) and
-// WeatherReroll (`reroll`), each doing its work on the world.
+// Stand-ins for three mods of a single word each: ExtraDaysToDeadline (`buyday`, asked first), TooMuchScrap (`merge`,
+// pieces of scrap of one kind in the ship made one) and WeatherReroll (`reroll`, among each moon's possible weathers),
+// each doing its work on the world.
 using System.Linq;
 using BepInEx;
 using StandIns;
@@ -12,13 +13,26 @@ namespace ExtraDaysToDeadline
     {
         private const int Price = 50;
 
-        private void Awake() => Words.OnTerminal(this, terminal => Words.Add(terminal, "buyday", typed =>
+        // It asks first: CONFIRM buys the day, DENY buys nothing.
+        private void Awake() => Words.OnTerminal(this, terminal =>
         {
-            if (terminal.groupCredits < Price) return "An extra day costs $" + Price + ".";
-            terminal.groupCredits -= Price;
-            TimeOfDay.Instance.daysUntilDeadline++;
-            return "One more day bought: " + TimeOfDay.Instance.daysUntilDeadline + " days to the deadline.";
-        }));
+            TerminalNode asked = Words.Add(terminal, "buyday", typed => terminal.groupCredits < Price ? "An extra day costs $" + Price + "."
+                : "Buy one more day before the deadline for $" + Price + "?\n\nPlease CONFIRM or DENY.");
+            asked.overrideOptions = true;
+            asked.terminalOptions = new[]
+            {
+                new CompatibleNoun { noun = Keyword(terminal, "confirm"), result = Words.Answered("buydayConfirmed", typed =>
+                {
+                    if (terminal.groupCredits < Price) return "An extra day costs $" + Price + ".";
+                    terminal.groupCredits -= Price;
+                    TimeOfDay.Instance.daysUntilDeadline++;
+                    return "One more day bought: " + TimeOfDay.Instance.daysUntilDeadline + " days to the deadline.";
+                }) },
+                new CompatibleNoun { noun = Keyword(terminal, "deny"), result = Words.Answered("buydayDenied", typed => "No day was bought.") },
+            };
+        });
+
+        private static TerminalKeyword Keyword(Terminal terminal, string word) => terminal.terminalNodes.allKeywords.First(keyword => keyword.word == word);
     }
 }
 
@@ -55,7 +69,10 @@ namespace WeatherReroll
             terminal.groupCredits -= price;
             rolled++;
             foreach (SelectableLevel level in StartOfRound.Instance.levels)
-                level.currentWeather = (LevelWeatherType)Random.Range(-1, 6);
+            {
+                var possible = level.randomWeathers.Select(each => each.weatherType).Prepend(LevelWeatherType.None).ToArray();
+                level.currentWeather = possible[Random.Range(0, possible.Length)];
+            }
             return "The weather was rolled again for $" + price + ".";
         }));
     }

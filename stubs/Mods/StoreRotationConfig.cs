@@ -1,5 +1,6 @@
 // Stand-in for StoreRotationConfig (pacoito): on each rotation of the store it puts every decoration and suit on offer and
-// gives each a discount, between its configured least and most, which the networker holds as StoreRotation.
+// gives each a discount, between its configured least and most, which the networker holds as StoreRotation; a decoration
+// on offer is charged at its price less its discount.
 using System.Collections.Generic;
 using BepInEx;
 using HarmonyLib;
@@ -18,6 +19,7 @@ namespace StoreRotationConfig
             Most = Config.Bind("Sales", "maxDiscount", 50, "The most discount, in percent.").Value;
             new GameObject("StoreRotationNetworker").AddComponent<Networking.StoreRotationNetworker>();
             new Harmony("standins.storerotation").CreateClassProcessor(typeof(Networking.StoreRotationNetworker)).Patch();
+            new Harmony("standins.storerotation").CreateClassProcessor(typeof(Networking.Discounted)).Patch();
         }
     }
 }
@@ -51,5 +53,20 @@ namespace StoreRotationConfig.Networking
                     Instance.StoreRotation.Add(new Offer { UnlockableDiscount = StoreRotationConfigPlugin.Least + 10 * Random.Range(0, steps + 1) });
                 }
         }
+    }
+
+    // The price asked and charged for a decoration on offer is its price less its discount, for that purchase only.
+    [HarmonyPatch(typeof(Terminal), nameof(Terminal.LoadNewNodeIfAffordable))]
+    public static class Discounted
+    {
+        private static void Prefix(Terminal __instance, TerminalNode node, out int __state)
+        {
+            __state = node.itemCost;
+            int at = node.buyUnlockable ? __instance.ShipDecorSelection.FindIndex(offered => offered.shipUnlockableID == node.shipUnlockableID) : -1;
+            if (at >= 0 && at < StoreRotationNetworker.Instance.StoreRotation.Count)
+                node.itemCost -= (int)(node.itemCost * (StoreRotationNetworker.Instance.StoreRotation[at].UnlockableDiscount / 100f));
+        }
+
+        private static void Postfix(TerminalNode node, int __state) => node.itemCost = __state;
     }
 }

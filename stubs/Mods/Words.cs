@@ -26,12 +26,19 @@ namespace StandIns
         /// <summary>A word of the terminal whose answer is written by answer from the whole line typed.</summary>
         public static TerminalNode Add(Terminal terminal, string word, Func<string, string> answer)
         {
-            var node = ScriptableObject.CreateInstance<TerminalNode>();
-            node.name = word + "Answer";
+            TerminalNode node = Answered(word + "Answer", answer);
             var keyword = ScriptableObject.CreateInstance<TerminalKeyword>();
             keyword.word = word;
             keyword.specialKeywordResult = node;
             terminal.terminalNodes.allKeywords = terminal.terminalNodes.allKeywords.Append(keyword).ToArray();
+            return node;
+        }
+
+        /// <summary>A node whose text answer writes from the whole line typed, when it loads.</summary>
+        public static TerminalNode Answered(string name, Func<string, string> answer)
+        {
+            var node = ScriptableObject.CreateInstance<TerminalNode>();
+            node.name = name;
             Answers[node] = answer;
             return node;
         }
@@ -44,9 +51,7 @@ namespace StandIns
         /// </summary>
         public static void AddLine(Func<string, bool> takes, Func<string, string> answer)
         {
-            var node = ScriptableObject.CreateInstance<TerminalNode>();
-            node.name = "LineAnswer";
-            Answers[node] = answer;
+            TerminalNode node = Answered("LineAnswer", answer);
             Lines.RemoveAll(line => line.Value == null);
             Lines.Add(new KeyValuePair<Func<string, bool>, TerminalNode>(takes, node));
         }

@@ -13,6 +13,8 @@ public class ModsPageTests
         foreach (string entry in new[] { "LOBBY", "CASSETTES", "CREW MONITOR", "SEED PICKER", "BUY EXTRA DAY", "TOO MUCH SCRAP", "WEATHER REROLL" })
             Play.Shows(game, entry);
         game.Do("click BUY EXTRA DAY");
+        Play.Shows(game, "Buy one more day before the deadline for $50?");
+        game.Do("click CONFIRM");
         Play.Shows(game, "4 days to the deadline");
         game.Do("click X");
         game.Do("click SEED PICKER");

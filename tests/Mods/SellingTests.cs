@@ -37,7 +37,7 @@ public class SellingTests
         game.Do("click SELL ALL");
         Play.Shows(game, "Quota fulfilled: $0 / $130 (Need: $130)");
         game.Do("click CONFIRM");
-        Assert.Equal(60 + 73, game.Terminal.groupCredits);
+        Assert.Equal(60 + 76, game.Terminal.groupCredits);
         game.Do("click MENU");
         game.Do("view scrap");
         Play.Shows(game, "> SCRAP ON THE SHIP");
@@ -94,6 +94,6 @@ public class SellingTests
         game.Do("click MENU");
         game.Do("scrap all");
         game.Do("click CONFIRM");
-        Play.Shows(game, "Stored 2 items for $200.");
+        Play.Shows(game, "Stored 4 items for $210.");
     }
 }
