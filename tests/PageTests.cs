@@ -12,8 +12,7 @@ public class PageTests
         var game = Play.AtMenu();
         game.Do("click MOONS");
         game.Do("click Vow");
-        game.Do("click ROUTE");
-        if (game.Find("CONFIRM") != null) game.Do("click CONFIRM");
+        game.Do("click ROUTE");   // a free moon is routed to at once
         Assert.Equal("56 Vow", StartOfRound.Instance.currentLevel.PlanetName);
         Assert.Equal(60, game.Terminal.groupCredits);
     }

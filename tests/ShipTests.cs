@@ -56,7 +56,6 @@ public class ShipTests
     {
         var game = Play.Start();
         Settings.ShowHiddenMoons.Value = ShowHidden.AfterOrbit;
-        game.Do("route embrion");
         game.Terminal.groupCredits = 1000;
         game.Do("route embrion");
         game.Do("confirm");

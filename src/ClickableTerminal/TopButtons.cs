@@ -15,13 +15,11 @@ internal class TopButtons
 
     // In the order a point is tested against them.
     private readonly HotSpot[] all;
-    private readonly RectTransform frame;
     private readonly TMP_Text like;
     private readonly Dictionary<HotSpot, (Image box, RectTransform outline, TextMeshProUGUI label)> drawn = new();
 
     internal TopButtons(RectTransform frame, TMP_Text text)
     {
-        this.frame = frame;
         like = text;
         all = new[] { Back, Menu, Smaller, Bigger, Continue };
         foreach (HotSpot spot in new[] { Bigger, Smaller, Menu, Back, Continue })

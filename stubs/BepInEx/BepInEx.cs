@@ -51,11 +51,9 @@ namespace BepInEx
         {
             Info = new PluginInfo { Metadata = GetType().GetCustomAttribute<BepInPlugin>(), Instance = this, Location = GetType().Assembly.Location };
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, Info.Metadata.GUID + ".cfg"), true);
-            Logger = BepInEx.Logging.Logger.CreateLogSource(Info.Metadata.Name);
         }
         public PluginInfo Info { get; }
         public ConfigFile Config { get; }
-        protected ManualLogSource Logger { get; }
     }
 }
 
@@ -110,8 +108,6 @@ namespace BepInEx.Logging
         public void LogInfo(object data) => Log(LogLevel.Info, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
-        public void LogDebug(object data) => Log(LogLevel.Debug, data);
-        public void LogMessage(object data) => Log(LogLevel.Message, data);
     }
 
     public static class Logger
@@ -154,11 +150,7 @@ namespace BepInEx.Configuration
         public string Key { get; }
     }
 
-    public class SettingChangedEventArgs : EventArgs
-    {
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting) { ChangedSetting = changedSetting; }
-        public ConfigEntryBase ChangedSetting { get; }
-    }
+    public class SettingChangedEventArgs : EventArgs { }
 
     public abstract class ConfigEntryBase
     {
@@ -184,7 +176,6 @@ namespace BepInEx.Configuration
         private T value;
         internal ConfigEntry(ConfigFile file, ConfigDefinition definition, T defaultValue, ConfigDescription description)
             : base(file, definition, typeof(T), defaultValue, description) { value = Clamped(defaultValue); }
-        public event EventHandler SettingChanged;
         public T Value
         {
             get => value;
@@ -193,8 +184,7 @@ namespace BepInEx.Configuration
                 T clamped = Clamped(value);
                 if (Equals(this.value, clamped)) return;
                 this.value = clamped;
-                SettingChanged?.Invoke(this, new SettingChangedEventArgs(this));
-                ConfigFile.Changed(this);
+                ConfigFile.Changed();
             }
         }
         public override object BoxedValue { get => Value; set => Value = (T)value; }
@@ -250,10 +240,10 @@ namespace BepInEx.Configuration
             return entry;
         }
 
-        internal void Changed(ConfigEntryBase entry)
+        internal void Changed()
         {
             if (SaveOnConfigSet) Save();
-            SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
+            SettingChanged?.Invoke(this, new SettingChangedEventArgs());
         }
 
         /// <summary>Reads the file's values again; bound settings take them.</summary>

@@ -113,7 +113,6 @@ public class EnemyAI : NetworkBehaviour
 
 public class ScanNodeProperties : MonoBehaviour
 {
-    public string headerText;
     public int creatureScanID = -1;
 }
 
@@ -245,8 +244,7 @@ public class InteractEvent : UnityEvent<PlayerControllerB> { }
 public class StartMatchLever : NetworkBehaviour
 {
     public InteractTrigger triggerScript;
-    public bool leverHasBeenPulled;
-    public void LeverAnimation() => leverHasBeenPulled = !leverHasBeenPulled;
+    public void LeverAnimation() { }
     public void PullLever()
     {
         StartOfRound round = StartOfRound.Instance;
@@ -279,7 +277,6 @@ public class ShipLights : NetworkBehaviour
 {
     public bool areLightsOn = true;
     public void ToggleShipLights() => areLightsOn = !areLightsOn;
-    public void SetShipLightsBoolean(bool setLights) => areLightsOn = setLights;
 }
 
 public class SignalTranslator : NetworkBehaviour
@@ -290,7 +287,6 @@ public class SignalTranslator : NetworkBehaviour
 public class TerminalAccessibleObject : NetworkBehaviour
 {
     public string objectCode;
-    public bool isBigDoor = true;
     public bool isDoorOpen;
     public void CallFunctionFromTerminal() => isDoorOpen = !isDoorOpen;
 }
@@ -300,7 +296,6 @@ public class StartOfRound : NetworkBehaviour
     public static StartOfRound Instance { get; set; }
     public SelectableLevel[] levels = new SelectableLevel[0];
     public SelectableLevel currentLevel;
-    public int currentLevelID;
     public bool inShipPhase = true;
     public bool shipHasLanded;
     public bool shipIsLeaving;
@@ -318,7 +313,6 @@ public class StartOfRound : NetworkBehaviour
 
     public void ChangeLevel(int levelID)
     {
-        currentLevelID = levelID;
         currentLevel = levels[levelID];
     }
 
@@ -496,7 +490,6 @@ namespace Unity.Netcode
     {
         public NetworkObject NetworkObject => GetComponent<NetworkObject>() ?? gameObject.AddComponent<NetworkObject>();
         public ulong NetworkObjectId => NetworkObject.NetworkObjectId;
-        public bool IsServer => NetworkManager.Singleton == null || NetworkManager.Singleton.IsServer;
     }
 
     public class NetworkObject : MonoBehaviour
@@ -510,7 +503,6 @@ namespace Unity.Netcode
     {
         public static NetworkManager Singleton { get; set; }
         public bool IsServer { get; set; } = true;
-        public bool IsHost => IsServer;
     }
 }
 
@@ -520,18 +512,7 @@ namespace UnityEngine.Events
     {
         private readonly List<Action<T>> listeners = new List<Action<T>>();
         public void AddListener(Action<T> listener) => listeners.Add(listener);
-        public void RemoveListener(Action<T> listener) => listeners.Remove(listener);
         public void Invoke(T argument) { foreach (var listener in listeners.ToList()) listener(argument); }
-    }
-}
-
-namespace UnityEngine.EventSystems
-{
-    public class EventSystem : MonoBehaviour
-    {
-        public static EventSystem current { get; set; }
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
     }
 }
 
@@ -554,4 +535,10 @@ namespace LethalCompanyInputUtils.Glyphs
                 best.sprites[controlPaths[i]] = Sprite.Create(sheet, new Rect(32 * i, 0, 32, 32), new Vector2(0.5f, 0.5f));
         }
     }
+}
+
+namespace UnityEngine.EventSystems
+{
+    // The plugin names this namespace (LguContracts.cs) and uses nothing in it.
+    public class EventSystem : MonoBehaviour { }
 }

@@ -27,9 +27,6 @@ public class Terminal : MonoBehaviour
     public int playerDefinedAmount = 1;
     public int totalCostOfItems;
     public int numberOfItemsInDropship;
-    public List<int> orderedItemsFromTerminal = new List<int>();
-    public int orderedVehicleFromTerminal = -1;
-    public bool vehicleInDropship;
     public bool hasWarrantyTicket;
     public Item[] buyableItemsList = new Item[0];
     public BuyableVehicle[] buyableVehicles = new BuyableVehicle[0];
@@ -283,9 +280,8 @@ public class Terminal : MonoBehaviour
         if (!node.isConfirmationNode)
         {
             groupCredits -= totalCostOfItems;
-            if (node.buyItemIndex >= 0)
-                for (int i = 0; i < playerDefinedAmount; i++) { orderedItemsFromTerminal.Add(node.buyItemIndex); numberOfItemsInDropship++; }
-            if (node.buyVehicleIndex != -1) { orderedVehicleFromTerminal = node.buyVehicleIndex; vehicleInDropship = true; hasWarrantyTicket = false; }
+            if (node.buyItemIndex >= 0) numberOfItemsInDropship += playerDefinedAmount;
+            if (node.buyVehicleIndex != -1) hasWarrantyTicket = false;
             if (node.buyRerouteToMoon >= 0) round.ChangeLevel(node.buyRerouteToMoon);
             if (unlockable != null) World.Unlock(node.shipUnlockableID);
         }

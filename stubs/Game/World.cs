@@ -403,7 +403,6 @@ public static class World
         type.enemyPrefab.AddComponent<EnemyAI>().enemyHP = hp;
         var scan = new GameObject("ScanNode").AddComponent<ScanNodeProperties>();
         scan.transform.SetParent(type.enemyPrefab.transform, false);
-        scan.headerText = name;
         scan.creatureScanID = id;
         var file = Node(noun + "File", name.ToUpperInvariant() + "\n\nSigurd's danger level: " + (power * 30) + "%\n\n"
             + "Scientific name: Made-up creature of the stand-in world.\n\nIt lives " + (outside ? "outside" : "inside the facilities") + " and is to be avoided by any crew that values its quota.\n\n");

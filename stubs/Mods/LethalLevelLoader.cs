@@ -11,7 +11,7 @@ using StandIns;
 
 namespace LethalLevelLoader
 {
-    public enum ContentType { Vanilla, Custom, Any }
+    public enum ContentType { Vanilla, Custom }
 
     public class ContentTag
     {

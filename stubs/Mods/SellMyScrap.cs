@@ -92,8 +92,8 @@ namespace com.github.zehsteam.SellMyScrap
 
 namespace com.github.zehsteam.SellMyScrap.Data
 {
-    public enum SellType { None, Quota, All, Amount, Item, List }
-    public enum ConfirmationStatus { None, AwaitingConfirmation, Confirmed }
+    public enum SellType { Item }
+    public enum ConfirmationStatus { AwaitingConfirmation }
 }
 
 namespace com.github.zehsteam.SellMyScrap.Objects

@@ -29,7 +29,6 @@ namespace UnityEngine
             pixels = new Color[width * height];
         }
         public static Texture2D blackTexture { get; } = Filled(Color.black);
-        public static Texture2D whiteTexture { get; } = Filled(Color.white);
         private static Texture2D Filled(Color color)
         {
             var texture = new Texture2D(4, 4);
@@ -47,7 +46,6 @@ namespace UnityEngine
                     SetPixel(x + column, y + row, colors[row * blockWidth + column]);
         }
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < colors.Length && i < pixels.Length; i++) pixels[i] = colors[i]; }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             var block = new Color[blockWidth * blockHeight];
@@ -63,8 +61,7 @@ namespace UnityEngine
 
     public struct RenderTextureDescriptor
     {
-        public int width, height, depthBufferBits;
-        public RenderTextureFormat colorFormat;
+        public int width, height;
     }
 
     public class RenderTexture : Texture
@@ -73,10 +70,8 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
         public RenderTexture(RenderTextureDescriptor shape) { width = shape.width; height = shape.height; }
         public RenderTextureDescriptor descriptor => new RenderTextureDescriptor { width = width, height = height };
-        public bool IsCreated() => created;
-        private bool created;
-        public bool Create() => created = true;
-        public void Release() => created = false;
+        public bool Create() => true;
+        public void Release() { }
         public static RenderTexture GetTemporary(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) => new RenderTexture(width, height, depth);
         public static void ReleaseTemporary(RenderTexture texture) { }
     }
@@ -85,7 +80,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect textureRect { get; private set; }
-        public Rect rect => textureRect;
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, textureRect = rect };
     }
 
@@ -99,7 +93,6 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; }
         public Shader shader { get; set; }
         public Texture mainTexture { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 
     public static class Graphics
@@ -112,24 +105,16 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float aspect { get; set; } = 16f / 9f;
         public RenderTexture targetTexture { get; set; }
-        public int Renders { get; private set; }
-        public void Render() => Renders++;
+        public void Render() { }
     }
 
-    public class Light : Behaviour
-    {
-        public float intensity { get; set; } = 1f;
-    }
+    public class Light : Behaviour { }
 
     public class AudioClip : Object { }
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
-        public AudioClip LastPlayed { get; private set; }
-        public void PlayOneShot(AudioClip clip) => LastPlayed = clip;
-        public void PlayOneShot(AudioClip clip, float volume) => LastPlayed = clip;
-        public void Play() => LastPlayed = clip;
+        public void PlayOneShot(AudioClip clip) { }
     }
 
     public class Canvas : Behaviour { }
@@ -137,16 +122,7 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
-
-    public class Renderer : Component
-    {
-        public bool enabled { get; set; } = true;
-        public Material material { get; set; }
-    }
-    public class MeshRenderer : Renderer { }
 }
 
 namespace UnityEngine.Video
@@ -166,7 +142,6 @@ namespace UnityEngine.Video
         public VideoClip clip { get; set; }
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = clip != null;
-        public void Stop() => isPlaying = false;
     }
 }
 
@@ -184,16 +159,13 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite { get; set; }
         public bool preserveAspect { get; set; }
-        public Type type { get; set; }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
     }
 
     public class Selectable : MonoBehaviour
@@ -205,7 +177,6 @@ namespace UnityEngine.UI
     public class Scrollbar : Selectable
     {
         public float value { get; set; }
-        public float size { get; set; } = 1f;
         public RectTransform handleRect { get; set; }
     }
 
@@ -213,8 +184,6 @@ namespace UnityEngine.UI
     {
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
-        public Scrollbar verticalScrollbar { get; set; }
-        public float verticalNormalizedPosition { get; set; } = 1f;
     }
 
     public class Mask : Behaviour { }

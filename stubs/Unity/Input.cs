@@ -13,10 +13,8 @@ namespace Unity.Collections
 
     public struct NativeArray<T> : IDisposable where T : struct
     {
-        private T[] items;
-        public NativeArray(int length, Allocator allocator) { items = new T[length]; }
-        public int Length => items?.Length ?? 0;
-        public void Dispose() { items = null; }
+        public NativeArray(int length, Allocator allocator) { }
+        public void Dispose() { }
     }
 }
 
@@ -38,7 +36,6 @@ namespace UnityEngine.InputSystem
     {
         public string name { get; internal set; }
         public InputDevice device { get; internal set; }
-        public string path => "/" + device?.name + "/" + name;
         internal virtual void EndFrame() { }
     }
 
@@ -63,13 +60,13 @@ namespace UnityEngine.InputSystem
     public class Mouse : InputDevice
     {
         public static Mouse current { get; set; }
-        public readonly Vector2Control delta, scroll, position;
-        public readonly ButtonControl leftButton, rightButton, middleButton;
+        public readonly Vector2Control delta, scroll;
+        public readonly ButtonControl leftButton, rightButton;
         public Mouse()
         {
             name = "Mouse";
-            delta = Add<DeltaControl>("delta"); scroll = Add<DeltaControl>("scroll"); position = Add<Vector2Control>("position");
-            leftButton = Add<ButtonControl>("leftButton"); rightButton = Add<ButtonControl>("rightButton"); middleButton = Add<ButtonControl>("middleButton");
+            delta = Add<DeltaControl>("delta"); scroll = Add<DeltaControl>("scroll");
+            leftButton = Add<ButtonControl>("leftButton"); rightButton = Add<ButtonControl>("rightButton");
         }
     }
 
@@ -82,7 +79,7 @@ namespace UnityEngine.InputSystem
         {
             name = "Keyboard";
             foreach (Key key in Enum.GetValues(typeof(Key)))
-                if (key != Key.None) { KeyControl control = Add<KeyControl>(char.ToLowerInvariant(key.ToString()[0]) + key.ToString().Substring(1)); control.keyCode = key; keys[key] = control; }
+                if (key != Key.None) keys[key] = Add<KeyControl>(char.ToLowerInvariant(key.ToString()[0]) + key.ToString().Substring(1));
             anyKey = Add<AnyKeyControl>("anyKey");
             anyKey.Keys = keys.Values.ToList();
         }
@@ -93,22 +90,16 @@ namespace UnityEngine.InputSystem
         public KeyControl rightAltKey => keys[Key.RightAlt];
         public KeyControl upArrowKey => keys[Key.UpArrow];
         public KeyControl downArrowKey => keys[Key.DownArrow];
-        public KeyControl leftArrowKey => keys[Key.LeftArrow];
-        public KeyControl rightArrowKey => keys[Key.RightArrow];
         public KeyControl pageUpKey => keys[Key.PageUp];
         public KeyControl pageDownKey => keys[Key.PageDown];
-        public KeyControl escapeKey => keys[Key.Escape];
-        public KeyControl backspaceKey => keys[Key.Backspace];
-        public KeyControl tabKey => keys[Key.Tab];
     }
 
     public class Gamepad : InputDevice
     {
         private static readonly List<Gamepad> Connected = new List<Gamepad>();
         public static IReadOnlyList<Gamepad> all => Connected;
-        public static Gamepad current => Connected.LastOrDefault();
         public readonly ButtonControl buttonSouth, buttonWest, buttonNorth, buttonEast, leftShoulder, rightShoulder, leftTrigger, rightTrigger,
-            selectButton, startButton, leftStickButton, rightStickButton;
+            selectButton, startButton, rightStickButton;
         public readonly StickControl leftStick, rightStick;
         public readonly DpadControl dpad;
         public Gamepad()
@@ -119,7 +110,7 @@ namespace UnityEngine.InputSystem
             leftShoulder = Add<ButtonControl>("leftShoulder"); rightShoulder = Add<ButtonControl>("rightShoulder");
             leftTrigger = Add<ButtonControl>("leftTrigger"); rightTrigger = Add<ButtonControl>("rightTrigger");
             selectButton = Add<ButtonControl>("select"); startButton = Add<ButtonControl>("start");
-            leftStickButton = Add<ButtonControl>("leftStickPress"); rightStickButton = Add<ButtonControl>("rightStickPress");
+            rightStickButton = Add<ButtonControl>("rightStickPress");
             leftStick = Add<StickControl>("leftStick"); rightStick = Add<StickControl>("rightStick");
             dpad = Add<DpadControl>("dpad");
         }
@@ -190,10 +181,9 @@ namespace UnityEngine.InputSystem
         private readonly CallbackArray<Action<CallbackContext>> m_OnPerformed = new CallbackArray<Action<CallbackContext>>();
         private readonly string binding;
         private bool wasPressed;
-        public string name { get; }
         public bool enabled { get; private set; }
 
-        public InputAction(string name = null, string binding = null) { this.name = name; this.binding = binding; }
+        public InputAction(string name = null, string binding = null) { this.binding = binding; }
 
         public event Action<CallbackContext> performed
         {
@@ -246,10 +236,7 @@ namespace UnityEngine.InputSystem.Controls
         public virtual bool wasReleasedThisFrame => value < 0.5f && previous >= 0.5f;
     }
 
-    public class KeyControl : ButtonControl
-    {
-        public Key keyCode { get; internal set; }
-    }
+    public class KeyControl : ButtonControl { }
 
     public class AnyKeyControl : ButtonControl
     {
@@ -288,14 +275,13 @@ namespace UnityEngine.InputSystem.LowLevel
     public class InputEventPtr
     {
         internal readonly Dictionary<Controls.AxisControl, float> Values = new Dictionary<Controls.AxisControl, float>();
-        internal InputDevice Device;
     }
 
     public static class StateEvent
     {
         public static Unity.Collections.NativeArray<byte> From(InputDevice device, out InputEventPtr eventPtr, Unity.Collections.Allocator allocator = Unity.Collections.Allocator.Temp)
         {
-            eventPtr = new InputEventPtr { Device = device };
+            eventPtr = new InputEventPtr();
             return new Unity.Collections.NativeArray<byte>(0, allocator);
         }
     }

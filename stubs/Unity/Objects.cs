@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public Object() { Live.Add(this); }
 
-        public static implicit operator bool(Object exists) => !ReferenceEquals(exists, null) && !exists.destroyed;
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = ReferenceEquals(a, null) || a.destroyed, bNull = ReferenceEquals(b, null) || b.destroyed;
@@ -33,7 +32,6 @@ namespace UnityEngine
         public override string ToString() => name ?? GetType().Name;
 
         public static void Destroy(Object target) => DestroyImmediate(target);
-        public static void Destroy(Object target, float delay) => DestroyImmediate(target);
         public static void DestroyImmediate(Object target)
         {
             if (ReferenceEquals(target, null) || target.destroyed) return;
@@ -49,7 +47,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object =>
             Live.OfType<T>().Where(found => !found.destroyed && (found is not Component component || component.gameObject.activeInHierarchy)
                 && found is not GameObject).ToArray();
-        public static T Instantiate<T>(T original) where T : Object => original;
     }
 
     public class ScriptableObject : Object
@@ -67,9 +64,7 @@ namespace UnityEngine
         private readonly List<Component> components = new List<Component>();
         private bool active = true;
         public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
         public Transform transform { get; private set; }
-        public GameObject gameObject => this;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
@@ -114,7 +109,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => components.FirstOrDefault(component => type.IsInstanceOfType(component) && !component.destroyed);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public T[] GetComponents<T>() => components.Where(component => component is T && !component.destroyed).Cast<T>().ToArray();
-        public bool TryGetComponent<T>(out T found) { found = GetComponent<T>(); return found != null; }
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -166,12 +160,9 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; private set; }
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
         internal virtual void Attach(GameObject owner) { gameObject = owner; name = owner.name; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public bool TryGetComponent<T>(out T found) => gameObject.TryGetComponent(out found);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
@@ -206,25 +197,16 @@ namespace UnityEngine
     {
         internal readonly Stack<IEnumerator> Steps = new Stack<IEnumerator>();
         internal object Waiting;
-        internal float WakeAt, WakeAtRealtime;
         internal bool Done;
         internal MonoBehaviour Owner;
     }
 
     public class YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction { internal float Seconds; public WaitForSeconds(float seconds) { Seconds = seconds; } }
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         private readonly float until;
         public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
     }
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -245,15 +227,12 @@ namespace UnityEngine
             return coroutine;
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.Done = true; Frames.Coroutines.Remove(routine); } }
-        public void StopAllCoroutines() { foreach (Coroutine routine in Frames.Coroutines.Where(each => each.Owner == this).ToList()) StopCoroutine(routine); }
-        public void Invoke(string method, float time) => Messages.Send(this, method);
     }
 
     /// <summary>Calls Unity's messages (Awake, Update, ...) by name, as the engine does.</summary>
     internal static class Messages
     {
         private static readonly Dictionary<(Type, string), MethodInfo> Found = new Dictionary<(Type, string), MethodInfo>();
-        internal static bool Has(Object target, string message) => Method(target.GetType(), message) != null;
         private static MethodInfo Method(Type type, string message)
         {
             if (Found.TryGetValue((type, message), out MethodInfo method)) return method;
@@ -306,11 +285,9 @@ namespace UnityEngine
                 if (coroutine.Owner == null || !coroutine.Owner.gameObject.activeInHierarchy) { Finish(coroutine); return; }
                 switch (coroutine.Waiting)
                 {
-                    case WaitForSeconds _ when Time.time < coroutine.WakeAt: return;
                     case CustomYieldInstruction custom when custom.keepWaiting: return;
                     case Coroutine inner when !inner.Done: return;
                 }
-                bool resumed = coroutine.Waiting != null || coroutine.WakeAt >= 0;
                 coroutine.Waiting = null;
                 IEnumerator top = coroutine.Steps.Peek();
                 bool more;
@@ -325,11 +302,10 @@ namespace UnityEngine
                 object yielded = top.Current;
                 switch (yielded)
                 {
-                    case WaitForSeconds wait: coroutine.WakeAt = Time.time + wait.Seconds; coroutine.Waiting = wait; return;
                     case CustomYieldInstruction custom: coroutine.Waiting = custom; if (custom.keepWaiting) return; break;
                     case Coroutine inner: coroutine.Waiting = inner; if (!inner.Done) return; break;
                     case IEnumerator nested: coroutine.Steps.Push(nested); break;
-                    default: return; // null, WaitForEndOfFrame: the next frame
+                    default: return; // null: the next frame
                 }
             }
         }
@@ -387,7 +363,6 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isFocused { get; set; } = true;
-        public static bool isPlaying => true;
     }
 
     public static class Random
@@ -395,15 +370,10 @@ namespace UnityEngine
         internal static System.Random Source = new System.Random(1);
         public static int Range(int min, int max) => max <= min ? min : Source.Next(min, max);
         public static float Range(float min, float max) => min + (float)Source.NextDouble() * (max - min);
-        public static float value => (float)Source.NextDouble();
-        public static void InitState(int seed) => Source = new System.Random(seed);
     }
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogException(Exception error) => Console.WriteLine("Exception: " + error);
     }
 }

@@ -28,25 +28,22 @@ namespace TMPro
 {
     public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516, Midline = 4610, BottomLeft = 1025 }
     public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
-    [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
 
     public struct TMP_LineInfo
     {
-        public int characterCount, firstCharacterIndex, lastCharacterIndex;
-        public float ascender, descender, lineHeight, baseline, width;
+        public int firstCharacterIndex, lastCharacterIndex;
+        public float ascender, descender, lineHeight;
     }
 
     public struct TMP_CharacterInfo
     {
         public char character;
-        public int index, lineNumber;
-        public bool isVisible;
-        public Vector3 bottomLeft, topRight, topLeft, bottomRight;
+        public Vector3 bottomLeft, topRight;
     }
 
     public class TMP_TextInfo
     {
-        public int characterCount, lineCount;
+        public int lineCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
     }
@@ -67,8 +64,6 @@ namespace TMPro
         public Vector4 margin { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public TextOverflowModes overflowMode { get; set; }
-        public FontStyles fontStyle { get; set; }
-        public float lineSpacing { get; set; }
         public TMP_FontAsset font { get; set; }
         public TMP_SpriteAsset spriteAsset { get; set; }
 
@@ -113,7 +108,6 @@ namespace TMPro
             return new Vector2(longest * fontSize * Advance + margin.x + margin.z, lines.Count * fontSize * LineHeight + margin.y + margin.w);
         }
 
-        public float preferredWidth => GetPreferredValues(text).x;
         public float preferredHeight => GetPreferredValues(text, Width, 0).y;
 
         /// <summary>The lines and characters as laid out in the rect, from its top left inside the margins.</summary>
@@ -127,7 +121,7 @@ namespace TMPro
                 var lines = Lines(plain, Width, size);
                 var info = new TMP_TextInfo
                 {
-                    characterCount = plain.Length, lineCount = lines.Count,
+                    lineCount = lines.Count,
                     characterInfo = new TMP_CharacterInfo[plain.Length], lineInfo = new TMP_LineInfo[lines.Count]
                 };
                 float left = area.xMin + margin.x, top = area.yMax - margin.y;
@@ -137,34 +131,27 @@ namespace TMPro
                     float ascender = top - number * line, descender = ascender - line;
                     info.lineInfo[number] = new TMP_LineInfo
                     {
-                        firstCharacterIndex = start, lastCharacterIndex = start + length - 1, characterCount = length,
-                        ascender = ascender, descender = descender, lineHeight = line, baseline = descender + size * 0.25f, width = length * advance
+                        firstCharacterIndex = start, lastCharacterIndex = start + length - 1, ascender = ascender, descender = descender, lineHeight = line
                     };
                     for (int at = 0; at < length; at++)
                     {
                         int index = start + at;
                         info.characterInfo[index] = new TMP_CharacterInfo
                         {
-                            character = plain[index], index = index, lineNumber = number, isVisible = !char.IsWhiteSpace(plain[index]),
-                            bottomLeft = new Vector3(left + at * advance, descender), topRight = new Vector3(left + (at + 1) * advance, ascender),
-                            topLeft = new Vector3(left + at * advance, ascender), bottomRight = new Vector3(left + (at + 1) * advance, descender)
+                            character = plain[index], bottomLeft = new Vector3(left + at * advance, descender), topRight = new Vector3(left + (at + 1) * advance, ascender)
                         };
                     }
                     // The line break that ends it belongs to it.
                     if (start + length < plain.Length)
-                        info.characterInfo[start + length] = new TMP_CharacterInfo { character = plain[start + length], index = start + length, lineNumber = number,
+                        info.characterInfo[start + length] = new TMP_CharacterInfo { character = plain[start + length],
                             bottomLeft = new Vector3(left + length * advance, descender), topRight = new Vector3(left + length * advance, ascender) };
                 }
                 return info;
             }
         }
-
-        public void ForceMeshUpdate() { }
-        public void SetText(string value) => text = value;
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { }
 
     public class TMP_FontAsset : ScriptableObject { }
 
@@ -183,7 +170,6 @@ namespace TMPro
             }
         }
         public bool isFocused { get; private set; }
-        public int caretPosition { get; set; }
         public event Action<string> onValueChanged;
         public event Action<string> onSubmit;
 
@@ -225,12 +211,7 @@ namespace TMPro
         public Material material;
         public List<TMP_SpriteGlyph> spriteGlyphTable { get; } = new List<TMP_SpriteGlyph>();
         public List<TMP_SpriteCharacter> spriteCharacterTable { get; } = new List<TMP_SpriteCharacter>();
-        public Dictionary<string, int> Names { get; } = new Dictionary<string, int>();
-        public void UpdateLookupTables()
-        {
-            Names.Clear();
-            for (int i = 0; i < spriteCharacterTable.Count; i++) Names[spriteCharacterTable[i].name ?? ""] = i;
-        }
+        public void UpdateLookupTables() { }
     }
 
     public static class TMP_Settings

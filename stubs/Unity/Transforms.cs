@@ -1,24 +1,17 @@
 // Stand-in for UnityEngine's Transform and RectTransform: a tree with sibling order, and RectTransform geometry from
-// anchors, pivot, sizeDelta and anchoredPosition through the parents (no rotation; scale kept).
-using System.Collections;
+// anchors, pivot, sizeDelta and anchoredPosition through the parents (no rotation or scale).
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> Children = new List<Transform>();
         private Transform parentTransform;
         private Vector3 local;
-        public Vector3 localScale { get; set; } = Vector3.one;
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
-        public Quaternion rotation { get; set; } = Quaternion.identity;
 
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
         public Transform root => parentTransform == null ? this : parentTransform.root;
-        public int childCount => Children.Count;
-        public Transform GetChild(int index) => Children[index];
-        public IEnumerator GetEnumerator() => new List<Transform>(Children).GetEnumerator();
 
         public virtual Vector3 localPosition { get => local; set => local = value; }
         public Vector3 position
@@ -37,7 +30,6 @@ namespace UnityEngine
             if (worldPositionStays) position = world;
         }
 
-        public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.Children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
             if (parentTransform == null) return;
@@ -47,28 +39,16 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        public Transform Find(string path)
-        {
-            Transform at = this;
-            foreach (string part in path.Split('/'))
-            {
-                at = at.Children.Find(child => child.name == part);
-                if (at == null) return null;
-            }
-            return at;
-        }
-
         public Vector3 TransformPoint(Vector3 point)
         {
-            Vector3 inParent = localPosition + Vector3.Scale(point, localScale);
+            Vector3 inParent = localPosition + point;
             return parentTransform == null ? inParent : parentTransform.TransformPoint(inParent);
         }
 
         public Vector3 InverseTransformPoint(Vector3 world)
         {
             Vector3 inParent = parentTransform == null ? world : parentTransform.InverseTransformPoint(world);
-            Vector3 offset = inParent - localPosition;
-            return new Vector3(offset.x / localScale.x, offset.y / localScale.y, offset.z / localScale.z);
+            return inParent - localPosition;
         }
     }
 
@@ -141,12 +121,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float value)
-        {
-            Vector2 whole = size;
-            sizeDelta = axis == Axis.Horizontal ? new Vector2(sizeDelta.x + value - whole.x, sizeDelta.y) : new Vector2(sizeDelta.x, sizeDelta.y + value - whole.y);
-        }
-
         /// <summary>Bottom-left, top-left, top-right, bottom-right, in world space.</summary>
         public void GetWorldCorners(Vector3[] corners)
         {
@@ -156,7 +130,5 @@ namespace UnityEngine
             corners[2] = TransformPoint(new Vector3(area.xMax, area.yMax));
             corners[3] = TransformPoint(new Vector3(area.xMax, area.yMin));
         }
-
-        public enum Axis { Horizontal, Vertical }
     }
 }

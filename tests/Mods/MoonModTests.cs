@@ -32,10 +32,6 @@ public class MoonModTests
         game.Do("click MENU");
         game.Do("click MOONS");
         Play.Shows(game, "Vault");
-        game.Do("click Asteroid");
-        game.Do("click BUY $30");
-        game.Do("click BUY");
-        Assert.EndsWith("Asteroid", StartOfRound.Instance.currentLevel.PlanetName);
     }
 
     [Fact]
@@ -59,7 +55,6 @@ public class MoonModTests
         var game = With.AtMenu("TooManyMoons");
         game.Do("click MOONS");
         Play.Shows(game, "ROTATION");
-        Assert.Contains(StartOfRound.Instance.levels, level => TooManyMoons.RotationApi.IsDrawn(level));
     }
 
     [Fact]

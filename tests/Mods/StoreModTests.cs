@@ -14,12 +14,12 @@ public class StoreModTests
         game.Terminal.RotateShipDecorSelection();
         var offers = StoreRotationConfig.Networking.StoreRotationNetworker.Instance.StoreRotation;
         Assert.Equal(offers.Count, game.Terminal.ShipDecorSelection.Count);
-        Assert.True(offers.Count > 2);
         UnlockableItem first = StartOfRound.Instance.unlockablesList.unlockables.First(unlockable => unlockable.shopSelectionNode == game.Terminal.ShipDecorSelection[0]);
         int price = game.Terminal.ShipDecorSelection[0].itemCost;
         game.Do("click STORE");
         game.Do("click DECORATIONS");
         Play.Shows(game, first.unlockableName);
+        Play.Shows(game, game.Terminal.ShipDecorSelection[2].creatureName);   // more than the 2 DecorationsOnOffer asks
         Play.Shows(game, "$" + (price - (int)(price * (offers[0].UnlockableDiscount / 100f))));
     }
 
