@@ -163,7 +163,7 @@ namespace com.github.zehsteam.SellMyScrap.Managers
     public static class SellManager
     {
         private static ScrapToSell selling, requested;
-        private static int requestedValue;
+        private static int requestedWorth;
 
         public static ScrapToSell SetScrapToSell(List<ItemData> items) => selling = new ScrapToSell { ItemDataList = items };
 
@@ -171,7 +171,7 @@ namespace com.github.zehsteam.SellMyScrap.Managers
         public static void CreateSellRequest(SellType sellType, int value, int requestedValue, ConfirmationStatus status, int from, int to)
         {
             requested = selling;
-            SellManager.requestedValue = value;
+            requestedWorth = value;
         }
 
         /// <summary>Sells what the request waiting asks: the Company pays its rate, which counts to the quota, and the scrap is gone.</summary>
@@ -179,7 +179,7 @@ namespace com.github.zehsteam.SellMyScrap.Managers
         {
             CommandManager.AwaitingConfirmationCommand = null;
             if (requested == null) return "Nothing to sell.";
-            int paid = (int)(requestedValue * StartOfRound.Instance.companyBuyingRate);
+            int paid = (int)(requestedWorth * StartOfRound.Instance.companyBuyingRate);
             Terminal terminal = Object.FindObjectOfType<Terminal>();
             terminal.groupCredits += paid;
             TimeOfDay.Instance.quotaFulfilled += paid;
