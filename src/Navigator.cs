@@ -94,7 +94,7 @@ namespace ClickableTerminal
             {
                 return;
             }
-            bool asked = !goingBack && Current != null && Current.Page != null &&
+            bool asked = TerminalMouse.PagesOn && !goingBack && Current != null && Current.Page != null &&
                          !Current.Question;
             TerminalNode help = Special(terminal, HelpNode);
             // An application that takes over the terminal shows the help

@@ -54,6 +54,24 @@ public class MenuTests
     }
 
     [Fact]
+    public void OnTheGamesScreenAQuestionIsAPageOfThePathThatBackAndDenyLeave()
+    {
+        var game = Play.AtMenu();
+        Settings.OwnPages.Value = false;
+        game.Do("store");
+        game.Do("buy shovel");
+        game.Do("click BACK");
+        Play.Shows(game, "Welcome to the Company store.");
+        game.Do("help");
+        game.Do("buy shovel");
+        Play.Shows(game, "BACK");
+        Play.Shows(game, "MENU");
+        game.Do("deny");
+        Play.Shows(game, "To see the list of moons the autopilot can route to.");
+        Play.Hides(game, "Cancelled order.");
+    }
+
+    [Fact]
     public void TheSwitchKeyFlipsToTheGamesOwnScreen()
     {
         var game = Play.AtMenu();

@@ -1,5 +1,5 @@
 // Stand-in for Operator (seeya): the camcorder's cassettes, kept in a library here, played, saved and deleted by their words.
-// `transfer` is not registered: the stand-in world has no footage to put on the ship's monitor.
+// `transfer` puts the cassette playing on the ship's monitor, and says which.
 using System.Collections.Generic;
 using System.Linq;
 using BepInEx;
@@ -25,6 +25,7 @@ namespace Operator
             Words.Add(terminal, "volume", typed => int.TryParse(Words.Rest(typed), out int set) && set >= 0 && set <= 100 ? "Volume: " + set + "." : "Volume goes from 0 to 100.");
             Words.Add(terminal, "save", typed => Known(Words.Rest(typed), id => { if (!saved.Contains(id)) saved.Add(id); return "Saved cassette " + id + "."; }));
             Words.Add(terminal, "delete", typed => saved.Remove(Words.Rest(typed).ToUpperInvariant()) ? "Deleted cassette " + Words.Rest(typed).ToUpperInvariant() + "." : "No saved cassette " + Words.Rest(typed) + ".");
+            Words.Add(terminal, "transfer", typed => playing == null ? "Nothing is playing." : "Cassette " + playing + " is on the ship's monitor.");
         });
 
         private string Take() { string was = playing; playing = null; return was; }
