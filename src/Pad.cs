@@ -58,6 +58,12 @@ namespace ClickableTerminal
 			if (set == builtFor) return;
 
 			builtFor = set;
+			if (sheet != null)
+			{
+				Object.Destroy(sheet.spriteSheet);
+				Object.Destroy(sheet.material);
+				Object.Destroy(sheet);
+			}
 			for (int i = 0; i < Controls.Length; i++)
 			{
 				Sprites[i] = set != null ? set["<Gamepad>/" + Controls[i]] : null;

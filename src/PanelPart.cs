@@ -98,7 +98,7 @@ internal class PanelPart
                 .Append(each.Off ? 'x' : 'o').Append(each.Primary ? 'p' : 'n')
                 .Append(each.Row).Append(';');
         foreach (var group in shown.Groups)
-            sb.Append(group.Key).Append(';');
+            sb.Append(group.Key).Append('=').Append(group.Value.Count).Append(';');
         return sb.ToString();
     }
 

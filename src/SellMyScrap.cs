@@ -225,11 +225,13 @@ static class SellMyScrapPages
             var view = Navigator.Current;
             if (view == null || view.Page == null || view.Page.Title != ItemTitle)
             {
-                yield break;
+                break;
             }
 
             Navigator.Rebuild(terminal);
         }
+        // The sale is done: the page goes back to its own summary.
+        report = null;
     }
 
     private static bool Sell(Terminal terminal, string name, out string refused)

@@ -136,7 +136,7 @@ internal static class WeatherForecast
 			if (allTypes == null || each == null) return false;
 
 			object initial = Enum.ToObject(typeEnum, 0), level2 = Enum.ToObject(typeEnum, 1), current2 = Enum.ToObject(typeEnum, 2);
-			List<(object Weather, int Weight)> weighted = [];
+			List<(object Weather, int Weight, bool Possible)> weighted = [];
 			int total = 0;
 			foreach (object entry in each)
 			{
@@ -144,20 +144,22 @@ internal static class WeatherForecast
 				if (allTypes.Invoke(null, [level, entry]) is not IDictionary all3) continue;
 				int by = all3.Contains(initial) ? (int)all3[initial] : 0, login = all3.Contains(level2) ? (int)all3[level2] : 0, now2 = all3.Contains(current2) ? (int)all3[current2] : 0;
 				int weight = now2 != 0 ? now2 : login != 0 ? login : by;
-				total += weight;
-				weighted.Add((entry, weight));
+				// Only the weathers this moon can have are rolled, so only theirs make up the whole.
+				object vanilla = entry.GetType().GetProperty("VanillaWeatherType", all)?.GetValue(entry);
+				bool can = possible == null || vanilla == null || possible.Contains(vanilla);
+				if (can) total += weight;
+				weighted.Add((entry, weight, can));
 			}
 			if (total <= 0) return false;
 
-			foreach ((object weather, int weight) in weighted.OrderByDescending(each => each.Weight))
+			foreach ((object weather, int weight, bool can) in weighted.OrderByDescending(each => each.Weight))
 			{
 				Type type = weather.GetType();
-				object vanilla = type.GetProperty("VanillaWeatherType", all)?.GetValue(weather);
 				chances.Add(new Chance
 				{
 					Name = type.GetProperty("Name", all)?.GetValue(weather) as string ?? "?",
 					Percent = weight * 100f / total,
-					Possible = possible == null || vanilla == null || possible.Contains(vanilla),
+					Possible = can,
 				});
 			}
 			return true;

@@ -18,9 +18,10 @@ namespace WeatherRegistry
             string asked = Words.Rest(typed).ToLowerInvariant();
             SelectableLevel level = StartOfRound.Instance.levels.FirstOrDefault(each => asked.Length > 0 && each.PlanetName.ToLowerInvariant().Contains(asked));
             if (level == null) return "No moon called " + asked + ".";
-            int total = WeatherManager.GetWeathers().Sum(weather => Weight(level, weather));
+            List<Weather> rolled = WeatherManager.GetWeathers().Where(weather => WeightsManager.GetPlanetPossibleWeathers(level).Contains(weather.VanillaWeatherType)).ToList();
+            int total = rolled.Sum(weather => Weight(level, weather));
             return "Forecasting weather for " + level.PlanetName.Substring(level.PlanetName.IndexOf(' ') + 1) + "\n\n" + string.Join("\n",
-                WeatherManager.GetWeathers().Select(weather => "* " + weather.Name + "  " + (Weight(level, weather) * 100 / total) + "%"));
+                rolled.Select(weather => "* " + weather.Name + "  " + (Weight(level, weather) * 100 / total) + "%"));
         }));
 
         // The weight the dice read for a weather: the first that is set of after today's weather, the moon's and its own.
@@ -73,16 +74,13 @@ namespace WeatherRegistry.Managers
         public static List<LevelWeatherType> GetPlanetPossibleWeathers(SelectableLevel level) =>
             new[] { LevelWeatherType.None }.Concat(level.randomWeathers.Select(each => each.weatherType)).ToList();
 
-        /// <summary>A weather's weights on a moon; none where the moon cannot have it.</summary>
-        public static Dictionary<WeatherWeightType, int> GetWeatherWeightsAllTypes(SelectableLevel level, Weather weather)
-        {
-            bool possible = GetPlanetPossibleWeathers(level).Contains(weather.VanillaWeatherType);
-            return new Dictionary<WeatherWeightType, int>
+        /// <summary>A weather's weights on a moon, the weather's own one even where the moon cannot have it: the dice roll only the possible ones.</summary>
+        public static Dictionary<WeatherWeightType, int> GetWeatherWeightsAllTypes(SelectableLevel level, Weather weather) =>
+            new Dictionary<WeatherWeightType, int>
             {
-                [WeatherWeightType.Default] = possible ? weather.DefaultWeight : 0,
+                [WeatherWeightType.Default] = weather.DefaultWeight,
                 [WeatherWeightType.Level] = 0,
-                [WeatherWeightType.WeatherToWeather] = possible && weather.VanillaWeatherType == level.currentWeather ? weather.DefaultWeight / 2 : 0,
+                [WeatherWeightType.WeatherToWeather] = weather.VanillaWeatherType == level.currentWeather ? weather.DefaultWeight / 2 : 0,
             };
-        }
     }
 }

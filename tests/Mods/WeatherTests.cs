@@ -18,7 +18,8 @@ public class WeatherTests
         game.Do("click FORECAST");
         Play.Shows(game, "FORECAST: VOW");
         Play.Shows(game, "SCRAP VALUEx1.2");
-        // Each weather's share is the weight the dice read: Stormy's after today's Stormy, 15 of 100 + 20 + 50 + 15 + 25.
+        // Each weather's share is the weight the dice read: Stormy's after today's Stormy, 15 of 100 + 20 + 50 + 15 + 25,
+        // the weights of the weathers Vow can have; Foggy's and Eclipsed's own weights are no part of the whole.
         Play.Shows(game, "Stormy  7.1%");
         string odds = TMPro.TMP_Text.Plain(Window.Open.Text).Split("TOMORROW")[1].Split("NEVER HERE")[0];
         Assert.Equal(100, Regex.Matches(odds, @"([\d.]+)%").Sum(match => double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture)), 0.2);

@@ -157,6 +157,7 @@ namespace ClickableTerminal
 			List<IGrouping<string, KeyValuePair<SelectableLevel, MenuEntry>>> groups = rows
 				.GroupBy(row => apart && data.Drawn.Contains(row.Key)
 					? "ROTATION"
+					: !Settings.GroupMoonsByAuthor.Value ? "MOONS"
 					: data.Authors.TryGetValue(row.Key, out string author) ? author : "VANILLA")
 				.OrderBy(group => group.Key == "ROTATION" ? 0 : group.Key == "VANILLA" ? 1 : 2)
 				.ThenBy(group => group.Key, StringComparer.OrdinalIgnoreCase)

@@ -67,7 +67,9 @@ internal class MoonData
 
             // A moon that is not the game's own is credited to the package that registered it.
             bool loaded = Traverse.Create(extended).Property("ContentType").GetValue()?.ToString() != "Vanilla";
-            Authors[level] = loaded ? (Origins.OfExtended(extended, teams) ?? Vanilla) : Vanilla;
+            // One LLL cannot name is left for DawnLib to credit.
+            string author = loaded ? Origins.OfExtended(extended, teams) : Vanilla;
+            if (author != null) Authors[level] = author;
 
             IEnumerable content = Traverse.Create(extended).Property("ContentTags").GetValue() as IEnumerable;
             if (content != null)
