@@ -18,7 +18,8 @@ namespace WeatherRegistry
             string asked = Words.Rest(typed).ToLowerInvariant();
             SelectableLevel level = StartOfRound.Instance.levels.FirstOrDefault(each => asked.Length > 0 && each.PlanetName.ToLowerInvariant().Contains(asked));
             if (level == null) return "No moon called " + asked + ".";
-            List<Weather> rolled = WeatherManager.GetWeathers().Where(weather => WeightsManager.GetPlanetPossibleWeathers(level).Contains(weather.VanillaWeatherType)).ToList();
+            List<LevelWeatherType> possible = WeightsManager.GetPlanetPossibleWeathers(level);
+            List<Weather> rolled = WeatherManager.GetWeathers().Where(weather => possible.Contains(weather.VanillaWeatherType)).ToList();
             int total = rolled.Sum(weather => Weight(level, weather));
             return "Forecasting weather for " + level.PlanetName.Substring(level.PlanetName.IndexOf(' ') + 1) + "\n\n" + string.Join("\n",
                 rolled.Select(weather => "* " + weather.Name + "  " + (Weight(level, weather) * 100 / total) + "%"));
