@@ -1,171 +1,118 @@
-using System.Collections.Generic;
-using HarmonyLib;
-using LethalCompanyInputUtils.Glyphs;
-using TMPro;
+using System;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
-namespace ClickableTerminal
+namespace ClickableTerminal;
+
+/// <summary>
+/// A gamepad's buttons, named the way the pad itself names them - Xbox letters, a
+/// PlayStation's shapes or a Nintendo pad's letters, whichever kind of pad last pressed one.
+/// Only ever consulted where a hint already exists to carry a name.
+/// </summary>
+internal static class Pad
 {
-	internal static class PadIcons
-	{
-		// Controller buttons that get an icon, each drawn from one sprite sheet.
-		internal const int South = 0, West = 1, North = 2, East = 3, Select = 4;
+    // The buttons a terminal asks for, by their index into the press record.
+    internal const int South = 0, West = 1, East = 3;
 
-		private static readonly string[] Controls =
-		  { "buttonSouth", "buttonWest", "buttonNorth", "buttonEast", "select" };
+    internal const int Select = 4, LeftShoulder = 5, RightShoulder = 6, LeftTrigger = 7,
+                       RightTrigger = 8, RightStick = 9;
 
-		// Icons only come from InputUtils, so nothing is looked up without it.
-		private static readonly bool HasInputUtils = BepInEx.Bootstrap.Chainloader.PluginInfos
-			.ContainsKey("com.rune580.LethalCompanyInputUtils");
+    /// <summary>Each kind of pad's names for the click, the right click and the wheel's buttons, in that order.</summary>
+    private static readonly string[] Xbox        = ["A", "X", "Y"];
+    private static readonly string[] PlayStation = ["Cross", "Square", "Triangle"];
 
-		private static readonly Sprite[] Sprites = new Sprite[Controls.Length];
-		private static object builtFor;
-		private static TMP_SpriteAsset sheet;
-		private static bool broken;
+    // The Switch's own labels cross over - its south face is B.
+    private static readonly string[] Nintendo    = ["B", "Y", "X"];
 
-		internal static Sprite Get(int button) { Refresh(); return Sprites[button]; }
+    /// <summary>The last pad's names - null until a pad has been pressed, and again on a mouse move, which says someone is back at the desk.</summary>
+    internal static string[] Names { get; private set; }
 
-		// Null without a sheet so nothing writes the tag and names show instead.
-		internal static TMP_SpriteAsset Sheet { get { Refresh(); return sheet; } }
+    /// <summary>Whether hints are saying a pad's name for its buttons this frame.</summary>
+    internal static bool InUse => Names != null;
 
-		// What text says to draw a button, or null when there is no icon for it.
-		internal static string Markup(int button)
-		{
-			bool has = Sheet != null && Sprites[button] != null;
-			return has ? $"<sprite name=\"pad{button}\" tint=1>" : null;
-		}
+    /// <summary>
+    /// Going back to the mouse a hint reads the mouse's own words again.
+    /// </summary>
+    internal static void MouseMoved() => Names = null;
 
-		private static void Refresh()
-		{
-			if (!HasInputUtils || broken) return;
+    /// <summary>
+    /// Rewrites a hint's spelled-out click words for the pad's buttons, while a pad is in use.
+    /// </summary>
+    internal static string Words(string hint)
+    {
+        string[] names = Names;
+        if (names == null)
+            return hint;
 
-			try { FromInputUtils(); }
-			catch (System.Exception e)
-			{
-				broken = true;
-				sheet = null;
-				System.Array.Clear(Sprites, 0, Sprites.Length);
-				Plugin.mlg.LogWarning($"Controller icons from InputUtils could not be used, button names are written instead: {e}");
-			}
-		}
+        // An inline sprite where there is one for the button - its name everywhere else.
+        string Key(int button, int name) => PadIcons.Markup(button) ?? names[name] + ":";
 
-		// Only reached with InputUtils installed. Keeps its types off every path
-		// that runs without it.
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private static void FromInputUtils()
-		{
-			ControllerGlyph set = ControllerGlyph.GetBestMatching();
-			if (set == builtFor) return;
+        return hint.Replace("Right click:", Key(1, 1))
+                   .Replace("Right:", Key(1, 1))
+                   .Replace("Wheel:", Key(2, 2))
+                   .Replace("Click:", Key(0, 0))
+                   .Replace("Click to", (PadIcons.Markup(0) ?? names[0]) + " to");
+    }
 
-			builtFor = set;
-			if (sheet != null)
-			{
-				Object.Destroy(sheet.spriteSheet);
-				Object.Destroy(sheet.material);
-				Object.Destroy(sheet);
-			}
-			for (int i = 0; i < Controls.Length; i++)
-			{
-				Sprites[i] = set != null ? set["<Gamepad>/" + Controls[i]] : null;
-			}
-			sheet = Build();
-		}
+    /// <summary>The pad just used names the buttons from now on.</summary>
+    private static void Using(Gamepad pad) => Names =
+        ((object)pad).GetType().Name.Contains("DualShock") || ((object)pad).GetType().Name.Contains("DualSense") ? PlayStation :
+        ((object)pad).GetType().Name.Contains("Switch") ? Nintendo :
+        Xbox;
 
-		private static TMP_SpriteAsset Build()
-		{
-			int cell = 0, found = 0;
-			foreach (Sprite sprite in Sprites)
-			{
-				if (sprite == null) continue;
-				found++;
-				cell = Mathf.Max(cell,
-					Mathf.CeilToInt(sprite.textureRect.width),
-					Mathf.CeilToInt(sprite.textureRect.height));
-			}
-			if (found == 0) return null;
+    /// <summary>
+    /// Whether any connected pad had one of a button pressed this frame.
+    /// </summary>
+    internal static bool Press(int button, Func<Gamepad, UnityEngine.InputSystem.Controls.ButtonControl> pick)
+    {
+        foreach (Gamepad pad in Gamepad.all)
+            if (pick(pad).wasPressedThisFrame)
+            {
+                Using(pad);
 
-			// One cell per button in a single row.
-			int pad = cell + 2;
-			var atlas = new Texture2D(Sprites.Length * pad, pad, TextureFormat.RGBA32, false)
-			{ name = "ClickableTerminal Pad Icons" };
-			atlas.SetPixels32(new Color32[atlas.width * atlas.height]);
+                // A second read of the same press within a moment is not a new press.
+                bool doubled = Time.unscaledTime - Pressed[button] < 0.2f;
+                Pressed[button] = Time.unscaledTime;
+                return !doubled;
+            }
 
-			var asset = ScriptableObject.CreateInstance<TMP_SpriteAsset>();
-			asset.name = atlas.name;
-			asset.hashCode = TMP_TextUtilities.GetSimpleHashCode(asset.name);
-			AccessTools.Field(typeof(TMP_SpriteAsset), "m_Version")?.SetValue(asset, "1.1.0");
+        return false;
+    }
 
-			var readable = new Dictionary<Texture, Texture2D>();
-			for (int i = 0; i < Sprites.Length; i++)
-			{
-				Sprite sprite = Sprites[i];
-				if (sprite == null) continue;
+    // When each button last counted as pressed.
+    private static readonly float[] Pressed = new float[10];
 
-				Rect r = sprite.textureRect;
-				int w = Mathf.RoundToInt(r.width), h = Mathf.RoundToInt(r.height);
-				int x = i * pad;
+    /// <summary>Whether any connected pad holds one of a button down - for a click the player counts in hand.</summary>
+    internal static bool Held(Func<Gamepad, UnityEngine.InputSystem.Controls.ButtonControl> pick)
+    {
+        foreach (Gamepad pad in Gamepad.all)
+            if (pick(pad).isPressed)
+            {
+                Using(pad);
+                return true;
+            }
 
-				// Textures are usually not readable.
-				if (!readable.TryGetValue(sprite.texture, out Texture2D copy))
-				{
-					readable[sprite.texture] = copy = Readable(sprite.texture);
-				}
-				atlas.SetPixels(x, 0, w, h,
-					copy.GetPixels(Mathf.RoundToInt(r.x), Mathf.RoundToInt(r.y), w, h));
+        return false;
+    }
 
-				var glyph = new TMP_SpriteGlyph
-				{
-					index = (uint)asset.spriteGlyphTable.Count,
-					metrics = new UnityEngine.TextCore.GlyphMetrics(w, h, 0, h * 0.8f, w),
-					glyphRect = new UnityEngine.TextCore.GlyphRect(x, 0, w, h),
-					scale = 1.0f,
-					atlasIndex = 0
-				};
-				asset.spriteGlyphTable.Add(glyph);
-				asset.spriteCharacterTable.Add(new TMP_SpriteCharacter((uint)0xFFFE, glyph)
-				{ name = $"pad{i}", scale = 1.1f });
-			}
-			atlas.Apply(updateMipmaps: false, makeNoLongerReadable: true);
-			foreach (var read in readable.Values)
-			{
-				Object.Destroy(read);
-			}
+    /// <summary>
+    /// The way a stick is pushed, from whichever connected pad is pushing it furthest. A clear
+    /// push names the pad too.
+    /// </summary>
+    internal static Vector2 Stick(Func<Gamepad, UnityEngine.InputSystem.Controls.StickControl> pick)
+    {
+        Vector2 furthest = Vector2.zero;
 
-			// TMP's sprite shader, or the one of its default sprite asset when it
-			// cannot be found by name.
-			Shader announce = Shader.Find("TextMeshPro/Sprite");
-			if (announce == null && TMP_Settings.defaultSpriteAsset != null
-			    && TMP_Settings.defaultSpriteAsset.material != null)
-			{
-				announce = TMP_Settings.defaultSpriteAsset.material.shader;
-			}
-			asset.spriteSheet = atlas;
-			asset.material = new Material(announce != null ? announce : Shader.Find("UI/Default"))
-			{ name = asset.name, mainTexture = atlas,
-			  hideFlags = HideFlags.HideAndDontSave };
-			asset.hideFlags = HideFlags.HideAndDontSave;
-			atlas.hideFlags = HideFlags.HideAndDontSave;
-			asset.UpdateLookupTables();
-			return asset;
-		}
+        foreach (Gamepad pad in Gamepad.all)
+        {
+            Vector2 push = pick(pad).ReadValue();
+            if (push.sqrMagnitude > furthest.sqrMagnitude)
+            {
+                furthest = push;
+                if (furthest.sqrMagnitude > 0.04f) Using(pad);
+            }
+        }
 
-		// Copies a texture through a render target sized to it, so its pixels can
-		// be read.
-		private static Texture2D Readable(Texture source)
-		{
-			var target = RenderTexture.GetTemporary(source.width, source.height, 0,
-				RenderTextureFormat.ARGB32, RenderTextureReadWrite.sRGB);
-			var was = RenderTexture.active;
-			Graphics.Blit(source, target);
-			RenderTexture.active = target;
-
-			var copy = new Texture2D(source.width, source.height, TextureFormat.RGBA32, false);
-			copy.ReadPixels(new Rect(0, 0, source.width, source.height), 0, 0);
-			copy.Apply();
-
-			RenderTexture.active = was;
-			RenderTexture.ReleaseTemporary(target);
-			return copy;
-		}
-	}
+        return furthest;
+    }
 }
