@@ -45,8 +45,8 @@ namespace ClickableTerminal
                 page.Entries.Add(new MenuEntry
                 {
                     Label = "Amount",
-                    Cells = new[] { AmountStepper.CanSet(terminal, node, current - 1) ? "[ - ]" : "", current.ToString(),
-                                    AmountStepper.CanSet(terminal, node, current + 1) ? "[ + ]" : "" },
+                    Cells = new[] { AmountStepper.CanSet(terminal, node, current - 1) ? AmountStepper.Less : "", current.ToString(),
+                                    AmountStepper.CanSet(terminal, node, current + 1) ? AmountStepper.More : "" },
                     CellClicks = new Action[] { () => AmountStepper.Change(terminal, -1), null, () => AmountStepper.Change(terminal, 1) }
                 });
             }

@@ -677,7 +677,7 @@ namespace ClickableTerminal
             {
                 entry.Label = Regex.Replace(entry.Label, "\\s*\\[[^\\]]*\\]", "").Trim();
             }
-            if (Settings.Monsters.Value != default)
+            if (Settings.Monsters.Value != MonsterDetail.Off)
             {
                 page.Entries.Add(new MenuEntry
                 {

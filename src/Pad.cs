@@ -47,11 +47,11 @@ internal static class Pad
         // An inline sprite where there is one for the button - its name everywhere else.
         string Key(int button, int name) => PadIcons.Markup(button) ?? names[name] + ":";
 
-        return hint.Replace("Right click:", Key(1, 1))
-                   .Replace("Right:", Key(1, 1))
-                   .Replace("Wheel:", Key(2, 2))
-                   .Replace("Click:", Key(0, 0))
-                   .Replace("Click to", (PadIcons.Markup(0) ?? names[0]) + " to");
+        return hint.Replace("Right click:", Key(PadIcons.West, 1))
+                   .Replace("Right:", Key(PadIcons.West, 1))
+                   .Replace("Wheel:", Key(PadIcons.North, 2))
+                   .Replace("Click:", Key(PadIcons.South, 0))
+                   .Replace("Click to", (PadIcons.Markup(PadIcons.South) ?? names[0]) + " to");
     }
 
     /// <summary>The pad just used names the buttons from now on.</summary>

@@ -18,7 +18,7 @@ static class SellMyScrapPages
     // With ScrapBank installed the sell commands are spelled with a dash.
     private static string Spelled(string command, string dashed)
     {
-        if (!Chainloader.PluginInfos.ContainsKey("GJ.ScrapBank"))
+        if (!Chainloader.PluginInfos.ContainsKey(ScrapBankPages.Guid))
         {
             return command;
         }

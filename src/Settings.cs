@@ -31,9 +31,9 @@ internal static class Settings
 	internal static ConfigEntry<bool> CategorizeItems;
 	internal static ConfigEntry<string> HiddenStoreCategories;
 	internal static ConfigEntry<string> CategoryOrder;
-	internal static readonly ConfigEntry<string>[] CategoryName = new ConfigEntry<string>[15];
-	internal static readonly ConfigEntry<string>[] CategoryItems = new ConfigEntry<string>[15];
-	internal static readonly ConfigEntry<string>[] CategoryKeywords = new ConfigEntry<string>[15];
+	internal static readonly ConfigEntry<string>[] CategoryName = new ConfigEntry<string>[ItemCategories.Slots];
+	internal static readonly ConfigEntry<string>[] CategoryItems = new ConfigEntry<string>[ItemCategories.Slots];
+	internal static readonly ConfigEntry<string>[] CategoryKeywords = new ConfigEntry<string>[ItemCategories.Slots];
 	internal static ConfigEntry<string> HiddenItems;
 	internal static ConfigEntry<bool> ShowAllCreatures;
 	internal static ConfigEntry<bool> GroupCreaturesByAuthor;
@@ -76,7 +76,7 @@ internal static class Settings
 		HiddenItems = config.Bind(Store, "HiddenItems", "", "Things the store does not list, by name, comma separated: items, vehicles, upgrades, decorations, suits. For what another mod hides from the game's own store text. They can still be bought by typing. Capitals, spaces and punctuation do not matter. Example: Jetpack, Pro-flashlight, Cruiser");
 		CategorizeItems = config.Bind(Store, "CategorizeItems", true, "Sort the items into categories (LIGHTING, MELEE, FIREARMS...). Off: one ITEMS section with everything in it.");
 		CategoryOrder = config.Bind(Categories, "Category order", "", "The order of the categories in the store, by their numbers below, comma separated, like 3, 1, 2. Categories left out follow in their own order.");
-		for (int index = 0; index < 15; index++)
+		for (int index = 0; index < ItemCategories.Slots; index++)
 		{
 			string section = "Category " + (index + 1);
 			CategoryName[index] = config.Bind(Categories, section + " name", ItemCategories.DefaultName(index), "The name of the category in the store. Empty: the category is not used, its items go to the others or to OTHER.");

@@ -60,7 +60,7 @@ internal class Steering
     {
         int best = -1;
         for (int i = 0; i < Targets.Count; i++)
-            if (!skipHeader || Targets[i].Zone != default(Zone))
+            if (!skipHeader || Targets[i].Zone != Zone.Top)
                 if (best < 0 || (Targets[i].Point - point).sqrMagnitude < (Targets[best].Point - point).sqrMagnitude)
                     best = i;
         return best;

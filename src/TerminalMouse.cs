@@ -234,7 +234,7 @@ internal class TerminalMouse : MonoBehaviour
                 else { switchHeld = false; toggle = !switchSpoiled && Application.isFocused; }
             }
         }
-        if (!toggle) toggle = Pad.Press(9, pad => pad.rightStickButton);
+        if (!toggle) toggle = Pad.Press(Pad.RightStick, pad => pad.rightStickButton);
         if (!toggle) return;
 
         swapped = !swapped;
@@ -370,8 +370,8 @@ internal class TerminalMouse : MonoBehaviour
 
     private void Clicks(Mouse mouse, HotSpot hit, bool enter, bool foreign, TMP_InputField field)
     {
-        bool left = mouse.leftButton.wasPressedThisFrame || enter || Pad.Press(0, pad => pad.buttonSouth);
-        bool right = mouse.rightButton.wasPressedThisFrame || Pad.Press(1, pad => pad.buttonWest);
+        bool left = mouse.leftButton.wasPressedThisFrame || enter || Pad.Press(Pad.South, pad => pad.buttonSouth);
+        bool right = mouse.rightButton.wasPressedThisFrame || Pad.Press(Pad.West, pad => pad.buttonWest);
 
         if (left || right)
         {
@@ -385,12 +385,12 @@ internal class TerminalMouse : MonoBehaviour
             else if (hit != null && left) Click(hit, false);
             else if (hit != null && hit.AltClick != null) Click(hit, true);
         }
-        else if (!foreign && Pad.Press(3, pad => pad.buttonEast) && buttons.Back.Space.gameObject.activeSelf)
+        else if (!foreign && Pad.Press(Pad.East, pad => pad.buttonEast) && buttons.Back.Space.gameObject.activeSelf)
         {
             refocusIn = 2;
             Click(buttons.Back, false);
         }
-        else if (!foreign && Pad.Press(4, pad => pad.selectButton) && buttons.Menu.Space.gameObject.activeSelf)
+        else if (!foreign && Pad.Press(Pad.Select, pad => pad.selectButton) && buttons.Menu.Space.gameObject.activeSelf)
         {
             refocusIn = 2;
             Click(buttons.Menu, false);
@@ -449,12 +449,12 @@ internal class TerminalMouse : MonoBehaviour
             // The shoulder buttons switch tabs and the triggers jump a page.
             if (pageShown && !app)
             {
-                int aside = Pad.Press(5, pad => pad.leftShoulder) ? -1
-                    : Pad.Press(6, pad => pad.rightShoulder) ? 1 : 0;
+                int aside = Pad.Press(Pad.LeftShoulder, pad => pad.leftShoulder) ? -1
+                    : Pad.Press(Pad.RightShoulder, pad => pad.rightShoulder) ? 1 : 0;
                 if (aside != 0 && menu.SwitchTab(aside > 0)) PlayClick();
 
-                int jump = Pad.Press(7, pad => pad.leftTrigger) ? -1
-                    : Pad.Press(8, pad => pad.rightTrigger) ? 1 : 0;
+                int jump = Pad.Press(Pad.LeftTrigger, pad => pad.leftTrigger) ? -1
+                    : Pad.Press(Pad.RightTrigger, pad => pad.rightTrigger) ? 1 : 0;
                 if (jump != 0) menu.Scroll(jump * Mathf.Max(1, menu.VisibleRows - 1));
             }
 

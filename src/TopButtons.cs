@@ -79,6 +79,6 @@ internal class TopButtons
     internal void Targets(RectTransform frame, Steering steering)
     {
         foreach (HotSpot spot in all)
-            if (spot.Space.gameObject.activeInHierarchy) steering.Add(frame, spot.Space, default(Zone));
+            if (spot.Space.gameObject.activeInHierarchy) steering.Add(frame, spot.Space, Zone.Top);
     }
 }

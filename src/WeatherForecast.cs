@@ -87,7 +87,7 @@ internal static class WeatherForecast
 			if (note.Mod != null && note.Mod != "the game") text.Append("\n<alpha=#77>From ").Append(note.Mod);
 			text.Append("<alpha=#FF>\n");
 		}
-		if ((int)level.currentWeather != -1 && Multipliers(now, out float amount, out float value))
+		if (level.currentWeather != LevelWeatherType.None && Multipliers(now, out float amount, out float value))
 		{
 			text.Append("\n<alpha=#99>SCRAP AMOUNT<alpha=#FF><pos=55%>").Append(Times(amount));
 			text.Append("\n<alpha=#99>SCRAP VALUE<alpha=#FF><pos=55%>").Append(Times(value)).Append('\n');
