@@ -129,12 +129,11 @@ namespace ClickableTerminal
                 {
                     continue;
                 }
-                SelectableLevel moon = each;
                 page.Entries.Add(new MenuEntry
                 {
                     Label = MoonsPage.NameOf(each),
                     Cells = new[] { string.IsNullOrEmpty(each.riskLevel) ? "-" : each.riskLevel, Tinted(contract.Name) },
-                    Click = () => ShowWindow(moon),
+                    Click = () => ShowWindow(each),
                 });
             }
             if (page.Entries.Count == 0)

@@ -478,12 +478,11 @@ internal static class KnownCommands
     {
         foreach (Group group in Present())
         {
-            Group shown = group;
             yield return new MenuEntry
             {
                 Label = group.Title,
                 Description = group.Description,
-                Open = () => PageOf(shown)
+                Open = () => PageOf(group)
             };
         }
     }

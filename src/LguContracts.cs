@@ -71,8 +71,7 @@ internal static class LguContracts
             List<ToolButton> buttons = window.Group("SPIRITS");
             foreach (string name in names)
             {
-                string spirit = name;
-                buttons.Add(new ToolButton { Label = name, Click = () => Show(terminal, Commands.Ask(terminal, "demon " + spirit.ToLowerInvariant())) });
+                buttons.Add(new ToolButton { Label = name, Click = () => Show(terminal, Commands.Ask(terminal, "demon " + name.ToLowerInvariant())) });
             }
             window.Buttons.Add(new ToolButton { Label = "CLOSE", Click = Window.Close });
             Window.Show(window);

@@ -295,7 +295,7 @@ internal class ListPart
             // nothing changed, nothing to lay out again
             entry.Cells = cells;
             Fill(rows[slot], entry, Shaded(place));
-            if ((object)entry == view.Focused) view.DrawPanels(); // the panels follow the selected entry
+            if (entry == view.Focused) view.DrawPanels(); // the panels follow the selected entry
         }
     }
 
@@ -435,7 +435,6 @@ internal class ListPart
     private void Fill(Row row, MenuEntry entry, bool shaded)
     {
         float s = kit.Size;
-        float rowHeight = this.rowHeight;
         Color text = kit.Like.color;
         List<Column> columns = page.Columns;
         // how many cells this entry shows
@@ -447,7 +446,7 @@ internal class ListPart
         // own wrapping lets it overrun, and the next row prints over its tail
         bool wrapping = tall && !entry.IsHeader && !string.IsNullOrEmpty(entry.Sub);
 
-        bool selected = page.SelectRows && (object)entry == view.Focused;
+        bool selected = page.SelectRows && entry == view.Focused;
         row.Back.color = selected ? kit.Faded(0.3f)
             : IsBar(entry) ? kit.Faded(0.22f)
             : shaded && !entry.IsHeader ? kit.Faded(0.05f) : Color.clear;

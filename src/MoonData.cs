@@ -60,7 +60,7 @@ internal class MoonData
         {
             if (extended == null) continue;
             SelectableLevel level = Traverse.Create(extended).Property("SelectableLevel").GetValue() as SelectableLevel;
-            if (level == null || level == null) continue;
+            if (level == null) continue;
 
             if (Traverse.Create(extended).Property("IsRouteHidden").GetValue() is bool hidden && hidden) Hidden.Add(level);
             if (Traverse.Create(extended).Property("IsRouteLocked").GetValue() is bool locked && locked) Locked.Add(level);
@@ -94,7 +94,7 @@ internal class MoonData
         {
             if (info == null) continue;
             SelectableLevel level = Traverse.Create(info).Property("Level").GetValue() as SelectableLevel;
-            if (level == null || level == null) continue;
+            if (level == null) continue;
 
             // A moon no other mod has credited is credited by the namespace it was registered under.
             if (!Authors.ContainsKey(level))

@@ -425,7 +425,7 @@ namespace ClickableTerminal
 				Cells = Contracts.Available ? new[] { "?", "?", "?", "?" } : new[] { "?", "?", "?" },
 				// A mystery has every value hidden, so its keys sort it after all the others.
 				Keys = Contracts.Available
-					? (IComparable[])new IComparable[] { "\uFFFF", int.MaxValue, "\uFFFF", "\uFFFF", int.MaxValue }
+					? new IComparable[] { "\uFFFF", int.MaxValue, "\uFFFF", "\uFFFF", int.MaxValue }
 					: new IComparable[] { "\uFFFF", int.MaxValue, "\uFFFF", int.MaxValue }
 			};
 		}

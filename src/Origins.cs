@@ -139,7 +139,7 @@ internal static class Origins
                 {
                     if (extended == null) continue;
                     EnemyType enemy = Traverse.Create(extended).Property("EnemyType").GetValue() as EnemyType;
-                    if (enemy == null || enemy == null) continue;
+                    if (enemy == null) continue;
 
                     // An enemy that is not the game's own is credited to the package that registered it.
                     bool loaded = Traverse.Create(extended).Property("ContentType").GetValue()?.ToString() != "Vanilla";
@@ -155,7 +155,7 @@ internal static class Origins
                 {
                     if (info == null) continue;
                     EnemyType enemy = Traverse.Create(info).Property("EnemyType").GetValue() as EnemyType;
-                    if (enemy == null || enemy == null) continue;
+                    if (enemy == null) continue;
                     // A name LLL already gave is kept.
                     if (credits.TryGetValue(enemy, out string have) && have != null) continue;
                     string space = Traverse.Create(info).Property("Key").Property("Namespace").GetValue() as string;

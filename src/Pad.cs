@@ -56,8 +56,8 @@ internal static class Pad
 
     /// <summary>The pad just used names the buttons from now on.</summary>
     private static void Using(Gamepad pad) => Names =
-        ((object)pad).GetType().Name.Contains("DualShock") || ((object)pad).GetType().Name.Contains("DualSense") ? PlayStation :
-        ((object)pad).GetType().Name.Contains("Switch") ? Nintendo :
+        pad.GetType().Name.Contains("DualShock") || pad.GetType().Name.Contains("DualSense") ? PlayStation :
+        pad.GetType().Name.Contains("Switch") ? Nintendo :
         Xbox;
 
     /// <summary>

@@ -122,7 +122,7 @@ namespace ClickableTerminal
 					atlasIndex = 0
 				};
 				asset.spriteGlyphTable.Add(glyph);
-				asset.spriteCharacterTable.Add(new TMP_SpriteCharacter((uint)0xFFFE, glyph)
+				asset.spriteCharacterTable.Add(new TMP_SpriteCharacter(0xFFFE, glyph)
 				{ name = $"pad{i}", scale = 1.1f });
 			}
 			atlas.Apply(updateMipmaps: false, makeNoLongerReadable: true);

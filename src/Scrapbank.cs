@@ -88,12 +88,11 @@ internal static class ScrapBankPages {
         List<MenuEntry> rows = [];
         foreach (GrabbableObject item in Storable().OrderBy(item => item.itemProperties.itemName)
                                                    .ThenByDescending(item => item.scrapValue)) {
-            GrabbableObject picked = item;
             string label = item.itemProperties.itemName;
             int value = item.scrapValue;
             rows.Add(new MenuEntry {
                 Label = label, Cells = ["$" + value], Keys = [label, value], Dim = storing,
-                Click = () => Store(terminal, picked)
+                Click = () => Store(terminal, item)
             });
         }
 
@@ -109,7 +108,7 @@ internal static class ScrapBankPages {
         return page;
     }
 
-    private static Type Find(string name) => ((object)Chainloader.PluginInfos[Guid].Instance).GetType().Assembly
+    private static Type Find(string name) => Chainloader.PluginInfos[Guid].Instance.GetType().Assembly
                                                                                             .GetTypes()
                                                                                             .FirstOrDefault(type => type.Name == name);
 

@@ -13,9 +13,8 @@ internal static class ShipControls
         StartOfRound round = StartOfRound.Instance;
         if (round == null) return;
 
-        foreach (ShipTeleporter teleporter in Teleporters())
+        foreach (ShipTeleporter device in Teleporters())
         {
-            ShipTeleporter device = teleporter;
             bool charged = device.buttonTrigger == null || device.buttonTrigger.interactable;
             panel.Buttons.Add(new ToolButton
             {
