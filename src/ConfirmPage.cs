@@ -20,11 +20,11 @@ namespace ClickableTerminal
                     else if (option.noun.word == "deny") deny = option.noun.word;
                 }
             if (confirm == null || deny == null) return null;
-            var start = StartOfRound.Instance;
+            var round = StartOfRound.Instance;
             var queuedMoon = queued != null ? queued.buyRerouteToMoon : -1;
-            if (start != null && start.levels != null && queuedMoon >= 0 && queuedMoon < start.levels.Length
-                && start.levels[queuedMoon] != null)
-                return Route(terminal, start.levels[queuedMoon], confirm, deny);
+            if (round != null && round.levels != null && queuedMoon >= 0 && queuedMoon < round.levels.Length
+                && round.levels[queuedMoon] != null)
+                return Route(terminal, round.levels[queuedMoon], confirm, deny);
 
             var page = new MenuPage { Title = "CONFIRM", HideHeads = true, Dialog = true };
             page.Columns.Add(new Column());
@@ -33,7 +33,7 @@ namespace ClickableTerminal
             page.Columns.Add(new Column { Chars = 8, AlignRight = true });
 
             var cost = terminal.totalCostOfItems;
-            var purchases = start != null && start.unlockablesList != null ? start.unlockablesList.unlockables : null;
+            var purchases = round != null && round.unlockablesList != null ? round.unlockablesList.unlockables : null;
             var vehicles = terminal.buyableVehicles;
 
             if (AmountStepper.AppliesTo(terminal, node))

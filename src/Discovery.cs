@@ -18,8 +18,8 @@ internal static class Discovery
             Add(found, known, added.Label, added.Command, added.Description);
         foreach (string pair in Settings.ExtraCommands.Value.Split(';'))
         {
-            string[] kept = pair.Split(new[] { '=' }, 2);
-            if (kept.Length == 2) Add(found, known, kept[0].Trim(), kept[1].Trim(), null);
+            string[] parts = pair.Split(new[] { '=' }, 2);
+            if (parts.Length == 2) Add(found, known, parts[0].Trim(), parts[1].Trim(), null);
         }
         foreach (string word in InteractiveTerminal.Commands())
             Add(found, known, word, word, null);

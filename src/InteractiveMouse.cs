@@ -110,7 +110,7 @@ namespace ClickableTerminal
             // Each entry is found where its own name is printed, after wherever the last one
             // was, so two entries with the same start of name do not land on the same line.
             List<int> first = new List<int>();
-            List<int> mine = new List<int>();
+            List<int> matched = new List<int>();
             int searchFrom = 0;
             for (int index = 0; index < elements.Length; index++)
             {
@@ -126,7 +126,7 @@ namespace ClickableTerminal
                     if (printed[line].Contains(needle))
                     {
                         first.Add(line);
-                        mine.Add(index);
+                        matched.Add(index);
                         searchFrom = line + 1;
                         break;
                     }
@@ -135,7 +135,7 @@ namespace ClickableTerminal
 
             for (int which = 0; which < first.Count; which++)
             {
-                int index = mine[which];
+                int index = matched[which];
                 object element = elements.GetValue(index);
                 int start = first[which];
                 int end = which + 1 < first.Count ? first[which + 1] - 1 : start;
@@ -202,8 +202,8 @@ namespace ClickableTerminal
             float left = float.MaxValue, right = float.MinValue;
             for (int line = first; line <= last; line++)
             {
-                TMP_LineInfo info_line = info.lineInfo[line];
-                for (int at = info_line.firstCharacterIndex, end = Mathf.Min(info_line.lastCharacterIndex, info.characterInfo.Length - 1); at <= end; at++)
+                TMP_LineInfo lineInfo = info.lineInfo[line];
+                for (int at = lineInfo.firstCharacterIndex, end = Mathf.Min(lineInfo.lastCharacterIndex, info.characterInfo.Length - 1); at <= end; at++)
                 {
                     if (char.IsWhiteSpace(info.characterInfo[at].character))
                     {

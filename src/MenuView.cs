@@ -152,22 +152,22 @@ internal class MenuView
 
         // The extra takes only what its own words need; whatever is left over is the detail's.
         bool both = Page.DetailFor != null && Page.Extra != null;
-        float panelH = panels.height;
+        float detailHeight = panels.height;
         if (both)
         {
             Detail drawn = null;
             try { drawn = Page.Extra(); } catch (Exception) { }
             float needed = extra.Needed(drawn, panels.width);
-            panelH = panels.height - size * 0.4f
+            detailHeight = panels.height - size * 0.4f
                      - Mathf.Clamp(needed, panels.height * 0.2f, panels.height * 0.55f);
         }
 
-        if (Page.DetailFor != null) detail.Place(new Rect(panels.x, panels.y, panels.width, panelH));
+        if (Page.DetailFor != null) detail.Place(new Rect(panels.x, panels.y, panels.width, detailHeight));
         else detail.Hide();
 
         if (Page.Extra != null)
         {
-            float y = Page.DetailFor != null ? panels.y + panelH + size * 0.4f : panels.y;
+            float y = Page.DetailFor != null ? panels.y + detailHeight + size * 0.4f : panels.y;
             extra.Place(new Rect(panels.x, y, panels.width, panels.height - (y - panels.y)));
         }
         else extra.Hide();

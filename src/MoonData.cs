@@ -103,9 +103,9 @@ internal class MoonData
                 Authors[level] = space == "lethal_company" ? Vanilla : (Origins.Clean(space) ?? Vanilla);
             }
 
-            IEnumerable all2 = Traverse.Create(info).Method("AllTags").GetValue() as IEnumerable;
-            if (all2 != null)
-                foreach (object tag in all2)
+            IEnumerable allTags = Traverse.Create(info).Method("AllTags").GetValue() as IEnumerable;
+            if (allTags != null)
+                foreach (object tag in allTags)
                 {
                     if (tag == null) continue;
                     Add(level, Traverse.Create(tag).Property("Key").GetValue() as string);

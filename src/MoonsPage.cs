@@ -103,11 +103,11 @@ namespace ClickableTerminal
 
 			page.Summary = string.Format("The Company is buying at {0}%", UnityEngine.Mathf.RoundToInt(round.companyBuyingRate * 100f));
 
-			SelectableLevel company0 = catalog.Routes
+			SelectableLevel companyMoon = catalog.Routes
 				.Where(pair => IsCompany(pair.Key, pair.Value))
 				.Select(pair => pair.Key).FirstOrDefault();
-			if (company0 != null)
-				company.Insert(0, company0);
+			if (companyMoon != null)
+				company.Insert(0, companyMoon);
 
 			MoonsPage.AddRows(page, rows, data);
 
@@ -120,7 +120,7 @@ namespace ClickableTerminal
 					levelOf[entry] = level;
 					companyGroup.Add(entry);
 				}
-				if (company0 != null)
+				if (companyMoon != null)
 				{
 					MenuEntry to = companyGroup[1];
 					page.Pinned.Add(new MenuEntry
@@ -279,18 +279,18 @@ namespace ClickableTerminal
 			HashSet<SelectableLevel> listed = new HashSet<SelectableLevel>(catalogue.Where(level => level != null));
 			HashSet<SelectableLevel> seen = new HashSet<SelectableLevel>();
 			Mysteries.Clear();
-			List<SelectableLevel> between = new List<SelectableLevel>();
+			List<SelectableLevel> moons = new List<SelectableLevel>();
 
 			foreach (SelectableLevel level in catalogue.Concat(StartOfRound.Instance.levels ?? new SelectableLevel[0]))
 			{
 				if (level == null || !catalog.Routes.TryGetValue(level, out Target route) || IsCompany(level, route) || !seen.Add(level))
 					continue;
 
-				bool show = data.Hidden.Contains(level) || !data.LevelLoader && !listed.Contains(level);
+				bool hidden = data.Hidden.Contains(level) || !data.LevelLoader && !listed.Contains(level);
 				if (data.Locked.Contains(level) && !Settings.ShowLockedMoons.Value)
 					continue;
 
-				if (show && !Reveal(level))
+				if (hidden && !Reveal(level))
 				{
 					if (Settings.ShowHiddenMoons.Value != ShowHidden.Mystery)
 						continue;
@@ -298,10 +298,10 @@ namespace ClickableTerminal
 					Mysteries.Add(level);
 				}
 
-				between.Add(level);
+				moons.Add(level);
 			}
 
-			return between;
+			return moons;
 		}
 
 		/// <summary>Pick a moon at random and offer to go there over the terminal.</summary>

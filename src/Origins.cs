@@ -64,9 +64,9 @@ internal static class Origins
         }
 
         string wanted = name.Replace('_', ' ').Trim().ToUpperInvariant();
-        string smallest = Squash(wanted);
-        if (!spellings.TryGetValue(smallest, out string folder2)) spellings[smallest] = folder2 = wanted;
-        return folder2;
+        string squashed = Squash(wanted);
+        if (!spellings.TryGetValue(squashed, out string spelling)) spellings[squashed] = spelling = wanted;
+        return spelling;
     }
 
     private static string Squash(string name)
@@ -89,12 +89,12 @@ internal static class Origins
 
             foreach (DictionaryEntry entry in sets)
             {
-                IEnumerable bundlesOfModPure = Traverse.Create(entry.Key).Field("assetBundleInfos").GetValue() as IEnumerable;
+                IEnumerable bundleInfos = Traverse.Create(entry.Key).Field("assetBundleInfos").GetValue() as IEnumerable;
                 IEnumerable members = entry.Value as IEnumerable;
-                if (bundlesOfModPure == null || members == null) continue;
+                if (bundleInfos == null || members == null) continue;
 
                 string team = null;
-                foreach (object bundle in bundlesOfModPure)
+                foreach (object bundle in bundleInfos)
                 {
                     // The file the bundle was loaded from.
                     team = bundle == null ? null : TeamOfPath(Traverse.Create(bundle).Property("AssetBundleFilePath").GetValue() as string);
@@ -149,9 +149,9 @@ internal static class Origins
 
             Type content = Reflect.Find("Dawn.LethalContent");
             object enemies = content == null ? null : AccessTools.Field(content, "Enemies")?.GetValue(null);
-            IEnumerable all2 = enemies == null ? null : Traverse.Create(enemies).Property("Values").GetValue() as IEnumerable;
-            if (all2 != null)
-                foreach (object info in all2)
+            IEnumerable infos = enemies == null ? null : Traverse.Create(enemies).Property("Values").GetValue() as IEnumerable;
+            if (infos != null)
+                foreach (object info in infos)
                 {
                     if (info == null) continue;
                     EnemyType enemy = Traverse.Create(info).Property("EnemyType").GetValue() as EnemyType;

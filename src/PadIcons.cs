@@ -133,14 +133,14 @@ namespace ClickableTerminal
 
 			// TMP's sprite shader, or the one of its default sprite asset when it
 			// cannot be found by name.
-			Shader announce = Shader.Find("TextMeshPro/Sprite");
-			if (announce == null && TMP_Settings.defaultSpriteAsset != null
+			Shader shader = Shader.Find("TextMeshPro/Sprite");
+			if (shader == null && TMP_Settings.defaultSpriteAsset != null
 			    && TMP_Settings.defaultSpriteAsset.material != null)
 			{
-				announce = TMP_Settings.defaultSpriteAsset.material.shader;
+				shader = TMP_Settings.defaultSpriteAsset.material.shader;
 			}
 			asset.spriteSheet = atlas;
-			asset.material = new Material(announce != null ? announce : Shader.Find("UI/Default"))
+			asset.material = new Material(shader != null ? shader : Shader.Find("UI/Default"))
 			{ name = asset.name, mainTexture = atlas,
 			  hideFlags = HideFlags.HideAndDontSave };
 			asset.hideFlags = HideFlags.HideAndDontSave;

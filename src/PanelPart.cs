@@ -262,9 +262,9 @@ internal class PanelPart
         for (var i = 0; i < order.Count && i < buttons.Used; i++)
             activeButtons[i].Spot.Click = order[i].Off ? null : order[i].Click;
         var grouped = shown.Groups.SelectMany(group => group.Value).ToList();
-        var around = groupButtons.All;
+        var activeGroupButtons = groupButtons.All;
         for (var i = 0; i < grouped.Count && i < groupButtons.Used; i++)
-            around[i].Spot.Click = grouped[i].Off ? null : grouped[i].Click;
+            activeGroupButtons[i].Spot.Click = grouped[i].Off ? null : grouped[i].Click;
     }
 
     private void Draw(Detail shown)
@@ -300,14 +300,14 @@ internal class PanelPart
 
         // A picture is only worth a fixed slice while there is spare height for
         // it without taking the words: otherwise it stays in one corner, small.
-        var bounds = boundsHeight - inset * 2f - below;
+        var room = boundsHeight - inset * 2f - below;
         var preferred = shown != null && shown.Picture == null
             ? Mathf.Min(width, size * 6.5f) : size * 3.6f;
-        var honest = hasPicture && bounds - size * 1.6f - Mathf.Min(textHeight, size * 1.8f)
+        var large = hasPicture && room - size * 1.6f - Mathf.Min(textHeight, size * 1.8f)
             >= preferred + size * 0.3f;
-        var beside = hasPicture && !honest;
+        var beside = hasPicture && !large;
         var pictureHeight = beside ? size * 2.4f : size * 1.6f;
-        var textSpace = Mathf.Clamp(bounds - pictureHeight - (honest ? preferred + size * 0.3f : 0f)
+        var textSpace = Mathf.Clamp(room - pictureHeight - (large ? preferred + size * 0.3f : 0f)
             - size * 0.3f, 0f, textHeight);
 
         var top = inset;
@@ -318,7 +318,7 @@ internal class PanelPart
         Ui.SetActive(missing, hasPicture && shown.Texture == null && shown.Missing != null);
         if (hasPicture)
         {
-            var shelf = honest ? preferred : size * 2.2f;
+            var shelf = large ? preferred : size * 2.2f;
             RectTransform cover;
             if (shown.Picture != null)
             {
@@ -332,8 +332,8 @@ internal class PanelPart
                 texture.color = Color.white;
                 cover = texture.rectTransform;
             }
-            Kit.Place(cover, honest ? (boundsWidth - shelf) / 2f : inset, top, shelf, shelf);
-            if (honest) top += shelf + size * 0.3f;
+            Kit.Place(cover, large ? (boundsWidth - shelf) / 2f : inset, top, shelf, shelf);
+            if (large) top += shelf + size * 0.3f;
         }
 
         title.text = shown?.Title ?? "";
@@ -439,7 +439,7 @@ internal class PanelPart
 
             // As many to a line as the measure found room for.
             var groupPerLine = groupLines[g];
-            var step2 = (width - (groupPerLine - 1) * gap) / groupPerLine;
+            var groupStep = (width - (groupPerLine - 1) * gap) / groupPerLine;
             // A group whose buttons ask for the narrow cell gets a single line
             // for them, with the others sharing what is left.
             var items = groups[g].Value;
@@ -460,8 +460,8 @@ internal class PanelPart
                     Kit.Place(button.Rect, offset, top, wide, size * 1.45f);
                     offset += wide + gap;
                 }
-                else Kit.Place(button.Rect, inset + (i % groupPerLine) * (step2 + gap),
-                    top + (i / groupPerLine) * size * 1.75f, step2, size * 1.45f);
+                else Kit.Place(button.Rect, inset + (i % groupPerLine) * (groupStep + gap),
+                    top + (i / groupPerLine) * size * 1.75f, groupStep, size * 1.45f);
             }
             top += ((items.Count + groupPerLine - 1) / groupPerLine) * size * 1.75f + size * 0.3f;
         }

@@ -144,11 +144,11 @@ internal static class ScrapBankPages {
             pending = terminal;
             if (NetworkManager.Singleton != null && NetworkManager.Singleton.IsServer) {
                 Type manager = Find("ScrapBankManager");
-                Type result = manager.GetNestedType("StoreResult", AccessTools.all);
-                ParameterExpression result0 = Expression.Parameter(result);
-                Delegate done = Expression.Lambda(typeof(Action<>).MakeGenericType(result),
+                Type resultType = manager.GetNestedType("StoreResult", AccessTools.all);
+                ParameterExpression result = Expression.Parameter(resultType);
+                Delegate done = Expression.Lambda(typeof(Action<>).MakeGenericType(resultType),
                                 Expression.Call(typeof(ScrapBankPages).GetMethod(nameof(Stored), AccessTools.all),
-                                                Expression.Convert(result0, typeof(object))), result0).Compile();
+                                                Expression.Convert(result, typeof(object))), result).Compile();
                 object[] args = [item.NetworkObjectId, done, null];
                 storing = true;
                 if (!(bool)manager.GetMethod("BeginStoreItem", AccessTools.all).Invoke(null, args)) {

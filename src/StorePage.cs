@@ -49,7 +49,7 @@ namespace ClickableTerminal
         SelectRows = true,
         Scale = 0.7f, ScaleMin = 0.6f, ScaleMax = 0.75f,
         Sidebar = new List<MenuEntry>(),
-        DetailFor = entry => SavedRows.TryGetValue(entry, out var saved2) ? SavedDetail(terminal, saved2) : Detail(terminal, entry),
+        DetailFor = entry => SavedRows.TryGetValue(entry, out var savedCart) ? SavedDetail(terminal, savedCart) : Detail(terminal, entry),
         Extra = hasCounts || Cart.Count > 0 ? () => CartPanel(terminal) : null,
         SortBy = column => { State.SortBy(column); Navigator.Rebuild(terminal); }
       };
@@ -516,11 +516,11 @@ namespace ClickableTerminal
 
       var itemCount = terminal.buyableItemsList != null ? terminal.buyableItemsList.Length : 0;
       var rows = new List<MenuEntry>();
-      var domesticated = Object.FindObjectsOfType<VehicleController>().Count(vehicle => vehicle != null && !vehicle.carDestroyed);
+      var owned = Object.FindObjectsOfType<VehicleController>().Count(vehicle => vehicle != null && !vehicle.carDestroyed);
       for (var index = 0; index < vehicles.Length; index++)
       {
         if (vehicles[index] == null || !catalog.Vehicles.TryGetValue(index, out var target)) continue;
-        var row = Row(terminal, catalog, target, vehicles[index].vehicleDisplayName, vehicles[index].creditsWorth, Sale(terminal, itemCount + index), domesticated, "Vehicle", null);
+        var row = Row(terminal, catalog, target, vehicles[index].vehicleDisplayName, vehicles[index].creditsWorth, Sale(terminal, itemCount + index), owned, "Vehicle", null);
         if (row != null) rows.Add(row);
       }
       if (rows.Count > 0) sections.Add(new Section { Group = Vehicles, Title = Vehicles, Rows = rows });

@@ -110,11 +110,11 @@ internal class TabsPart {
             return;
         }
 
-        float at2 = space.x + Width + kit.Size * .35f;
-        Kit.Place(rule.rectTransform, at2, space.y, kit.Thin, space.height);
+        float ruleLeft = space.x + Width + kit.Size * .35f;
+        Kit.Place(rule.rectTransform, ruleLeft, space.y, kit.Thin, space.height);
         if (scroll) {
             float size = Math.Max(kit.Size, space.height * visible / bar.Count);
-            Kit.Place(thumb.rectTransform, at2 - kit.Thin * 1.5f,
+            Kit.Place(thumb.rectTransform, ruleLeft - kit.Thin * 1.5f,
                 space.y + (space.height - size) * first / (bar.Count - visible), kit.Thin * 4, size);
         }
     }

@@ -67,10 +67,10 @@ namespace ClickableTerminal
             var item = current != null ? current.Item : null;
             if (boosters.Count > 0)
             {
-                var idForAsk = current != null ? current.Index : -1;
+                var targetIndex = current != null ? current.Index : -1;
                 var actions = detail.Group(null);
-                actions.Add(new ToolButton { Label = "PING", Off = item == null, Click = () => { radar.PingRadarBooster(idForAsk); Navigator.Rebuild(terminal); } });
-                actions.Add(new ToolButton { Label = "FLASH", Off = item == null || !item.radarEnabled || !FlashReady(item), Click = () => { radar.FlashRadarBooster(idForAsk); Navigator.Rebuild(terminal); } });
+                actions.Add(new ToolButton { Label = "PING", Off = item == null, Click = () => { radar.PingRadarBooster(targetIndex); Navigator.Rebuild(terminal); } });
+                actions.Add(new ToolButton { Label = "FLASH", Off = item == null || !item.radarEnabled || !FlashReady(item), Click = () => { radar.FlashRadarBooster(targetIndex); Navigator.Rebuild(terminal); } });
             }
             var teleporter = ShipWatch.Teleporters.FirstOrDefault(each => each != null && !each.isInverseTeleporter);
             var ready = teleporter != null && (teleporter.buttonTrigger == null || teleporter.buttonTrigger.interactable);

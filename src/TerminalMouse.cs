@@ -81,10 +81,10 @@ internal class TerminalMouse : MonoBehaviour
         TerminalMouse self = active;
         TMP_Text game = self != null && self.terminal != null
             && self.terminal.screenText != null ? self.terminal.screenText.textComponent : null;
-        ScrollRect game_scroll = game != null ? game.GetComponentInParent<ScrollRect>() : null;
-        if (game_scroll == null || game_scroll.content == null || game_scroll.viewport == null) return 0;
+        ScrollRect scroll = game != null ? game.GetComponentInParent<ScrollRect>() : null;
+        if (scroll == null || scroll.content == null || scroll.viewport == null) return 0;
 
-        float threshold = game_scroll.content.rect.height - game_scroll.viewport.rect.height;
+        float threshold = scroll.content.rect.height - scroll.viewport.rect.height;
         TMP_TextInfo info = game.textInfo;
         float line = info != null && info.lineCount > 0 ? info.lineInfo[0].lineHeight : game.fontSize;
         return threshold > 1f ? line / threshold : 0;
@@ -511,11 +511,11 @@ internal class TerminalMouse : MonoBehaviour
         // An app takes sideways steps as page turns.
         if (app && direction.x != 0)
         {
-            object work = InteractiveTerminal.Application();
+            object application = InteractiveTerminal.Application();
             // A scrollable box under the pointer takes the step first.
             HotSpot spot = apps.SpotAt(cursor.position);
             if (spot?.Scroll != null) { spot.Scroll(direction.x > 0); return; }
-            if (InteractiveTerminal.HasPages(work)) InteractiveTerminal.Page(work, direction.x > 0);
+            if (InteractiveTerminal.HasPages(application)) InteractiveTerminal.Page(application, direction.x > 0);
             return;
         }
 
@@ -642,8 +642,8 @@ internal class TerminalMouse : MonoBehaviour
     {
         if (cursor != null) return;
 
-        ScrollRect boxs = field.GetComponentInParent<ScrollRect>(true);
-        frame = boxs != null ? (boxs.viewport != null ? boxs.viewport : (RectTransform)boxs.transform)
+        ScrollRect scroll = field.GetComponentInParent<ScrollRect>(true);
+        frame = scroll != null ? (scroll.viewport != null ? scroll.viewport : (RectTransform)scroll.transform)
             : (RectTransform)field.transform.parent;
 
         gameText = field.GetComponent<CanvasGroup>();

@@ -123,27 +123,27 @@ internal static class WeatherForecast
 		{
 			BindingFlags all = AccessTools.all;
 			Type weatherManager = Reflect.Find("WeatherRegistry.WeatherManager");
-			Type weights = Reflect.Find("WeatherRegistry.Managers.WeightsManager");
-			Type typeEnum = Reflect.Find("WeatherRegistry.Enums.WeatherWeightType");
-			if (weatherManager == null || weights == null || typeEnum == null) return false;
+			Type weightsManager = Reflect.Find("WeatherRegistry.Managers.WeightsManager");
+			Type weightType = Reflect.Find("WeatherRegistry.Enums.WeatherWeightType");
+			if (weatherManager == null || weightsManager == null || weightType == null) return false;
 
 			object current = weatherManager.GetMethod("GetCurrentWeather", all, null, [typeof(SelectableLevel)], null)?.Invoke(null, [level]);
 			now = current?.GetType().GetProperty("Name", all)?.GetValue(current) as string ?? level.currentWeather.ToString();
 
-			IList possible = weights.GetMethod("GetPlanetPossibleWeathers", all)?.Invoke(null, [level]) as IList;
-			MethodInfo allTypes = weights.GetMethod("GetWeatherWeightsAllTypes", all);
-			IEnumerable each = weatherManager.GetMethod("GetWeathers", all)?.Invoke(null, null) as IEnumerable;
-			if (allTypes == null || each == null) return false;
+			IList possible = weightsManager.GetMethod("GetPlanetPossibleWeathers", all)?.Invoke(null, [level]) as IList;
+			MethodInfo allTypes = weightsManager.GetMethod("GetWeatherWeightsAllTypes", all);
+			IEnumerable weathers = weatherManager.GetMethod("GetWeathers", all)?.Invoke(null, null) as IEnumerable;
+			if (allTypes == null || weathers == null) return false;
 
-			object initial = Enum.ToObject(typeEnum, 0), level2 = Enum.ToObject(typeEnum, 1), current2 = Enum.ToObject(typeEnum, 2);
+			object initialType = Enum.ToObject(weightType, 0), levelType = Enum.ToObject(weightType, 1), currentType = Enum.ToObject(weightType, 2);
 			List<(object Weather, int Weight, bool Possible)> weighted = [];
 			int total = 0;
-			foreach (object entry in each)
+			foreach (object entry in weathers)
 			{
 				// The dice read Initial, then Level, then Current.
-				if (allTypes.Invoke(null, [level, entry]) is not IDictionary all3) continue;
-				int by = all3.Contains(initial) ? (int)all3[initial] : 0, login = all3.Contains(level2) ? (int)all3[level2] : 0, now2 = all3.Contains(current2) ? (int)all3[current2] : 0;
-				int weight = now2 != 0 ? now2 : login != 0 ? login : by;
+				if (allTypes.Invoke(null, [level, entry]) is not IDictionary weights) continue;
+				int initialWeight = weights.Contains(initialType) ? (int)weights[initialType] : 0, levelWeight = weights.Contains(levelType) ? (int)weights[levelType] : 0, currentWeight = weights.Contains(currentType) ? (int)weights[currentType] : 0;
+				int weight = currentWeight != 0 ? currentWeight : levelWeight != 0 ? levelWeight : initialWeight;
 				// Only the weathers this moon can have are rolled, so only theirs make up the whole.
 				object vanilla = entry.GetType().GetProperty("VanillaWeatherType", all)?.GetValue(entry);
 				bool can = possible == null || vanilla == null || possible.Contains(vanilla);
