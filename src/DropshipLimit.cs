@@ -22,10 +22,10 @@ namespace ClickableTerminal
         {
             try
             {
-                MethodInfo write = AccessTools.Method(typeof(Terminal), "LoadNewNodeIfAffordable");
+                MethodInfo load = AccessTools.Method(typeof(Terminal), "LoadNewNodeIfAffordable");
                 FieldInfo count = AccessTools.Field(typeof(Terminal), "numberOfItemsInDropship");
 
-                List<CodeInstruction> code = PatchProcessor.GetCurrentInstructions(write);
+                List<CodeInstruction> code = PatchProcessor.GetCurrentInstructions(load);
                 for (int i = 0; i < code.Count; i++)
                 {
                     if (!Equals(code[i].operand, count)) continue;
@@ -36,7 +36,7 @@ namespace ClickableTerminal
                         if (number.HasValue && number.Value > 0)
                         {
                             if (number.Value != Vanilla)
-                                Plugin.mlg.LogInfo("The dropship takes " + number.Value + " items here (a mod has changed it).");
+                                Plugin.Log.LogInfo("The dropship takes " + number.Value + " items here (a mod has changed it).");
                             return number.Value;
                         }
                     }

@@ -273,7 +273,7 @@ namespace ClickableTerminal
             }
             catch (Exception exception)
             {
-                Plugin.mlg.LogWarning("Interactive Terminal API: could not run its exit handlers: " + (exception.InnerException ?? exception).Message);
+                Plugin.Log.LogWarning("Interactive Terminal API: could not run its exit handlers: " + (exception.InnerException ?? exception).Message);
                 return false;
             }
         }
@@ -301,7 +301,7 @@ namespace ClickableTerminal
             }
             catch (Exception exception)
             {
-                Plugin.mlg.LogWarning("Interactive Terminal API: could not press its exit key: " + exception.Message);
+                Plugin.Log.LogWarning("Interactive Terminal API: could not press its exit key: " + exception.Message);
                 return false;
             }
         }
@@ -400,7 +400,7 @@ namespace ClickableTerminal
                 if (read != null)
                 {
                     string text = read.Invoke(element, new object[] { 49 }) as string;
-                    if (text != null && !string.IsNullOrWhiteSpace(text))
+                    if (!string.IsNullOrWhiteSpace(text))
                     {
                         return text;
                     }
@@ -486,7 +486,7 @@ namespace ClickableTerminal
             }
             catch (Exception exception)
             {
-                Plugin.mlg.LogWarning("Interactive Terminal API: " + method + " failed: " + (exception.InnerException ?? exception).Message);
+                Plugin.Log.LogWarning("Interactive Terminal API: " + method + " failed: " + (exception.InnerException ?? exception).Message);
                 return false;
             }
         }

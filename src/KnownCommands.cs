@@ -512,7 +512,7 @@ internal static class KnownCommands
                 });
             }
         }
-        return Answers.InWindows(UnityEngine.Object.FindObjectOfType<Terminal>(), page);
+        return Answers.InWindows(terminal, page);
     }
 
     private static IEnumerable<Group> Present() =>

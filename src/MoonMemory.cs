@@ -37,7 +37,7 @@ internal static class MoonMemory
         if (!Wanted || !Hosting() || saveName == null) return;
         Load();
         try { ES3.Save(Key, string.Join(",", Flown), saveName); }
-        catch (Exception e) { Plugin.mlg.LogWarning("Could not save the moons flown to: " + e.Message); }
+        catch (Exception e) { Plugin.Log.LogWarning("Could not save the moons flown to: " + e.Message); }
     }
 
     internal static void Forget()
@@ -59,7 +59,7 @@ internal static class MoonMemory
             foreach (string name in ES3.Load(Key, saveName, "").Split(','))
                 if (name.Trim().Length > 0) Flown.Add(name.Trim());
         }
-        catch (Exception e) { Plugin.mlg.LogWarning("Could not read the moons flown to: " + e.Message); }
+        catch (Exception e) { Plugin.Log.LogWarning("Could not read the moons flown to: " + e.Message); }
     }
 
     private static string KeyOf(SelectableLevel level) => Commands.Normalize(MoonsPage.NameOf(level));

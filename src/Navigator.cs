@@ -595,7 +595,7 @@ namespace ClickableTerminal
             }
             catch (Exception e)
             {
-                Plugin.mlg.LogError(string.Format(
+                Plugin.Log.LogError(string.Format(
                     "Could not build a terminal page, showing the game's own instead: {0}", e));
                 return null;
             }

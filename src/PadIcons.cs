@@ -45,7 +45,7 @@ namespace ClickableTerminal
 				broken = true;
 				sheet = null;
 				System.Array.Clear(Sprites, 0, Sprites.Length);
-				Plugin.mlg.LogWarning($"Controller icons from InputUtils could not be used, button names are written instead: {e}");
+				Plugin.Log.LogWarning($"Controller icons from InputUtils could not be used, button names are written instead: {e}");
 			}
 		}
 

@@ -338,9 +338,9 @@ internal class PanelPart
 
         title.text = shown?.Title ?? "";
         Ui.SetActive(title, title.text.Length > 0);
-        var beneath = beside ? inset + size * 2.6f : inset;
-        Kit.Place(title.rectTransform, beneath, top + (beside ? size * 0.5f : 0f),
-            boundsWidth - beneath - inset, size * 1.4f);
+        var titleLeft = beside ? inset + size * 2.6f : inset;
+        Kit.Place(title.rectTransform, titleLeft, top + (beside ? size * 0.5f : 0f),
+            boundsWidth - titleLeft - inset, size * 1.4f);
 
         top += pictureHeight;
 

@@ -14,7 +14,7 @@ namespace ClickableTerminal
         public const string modVersion = "0.2.0";
 
         internal static readonly Harmony _harmony = new Harmony(modGUID);
-        internal static ManualLogSource mlg = BepInEx.Logging.Logger.CreateLogSource(modGUID);
+        internal static ManualLogSource Log = BepInEx.Logging.Logger.CreateLogSource(modGUID);
 
         // Each warning once per session, however often its cause comes back
         private static readonly HashSet<string> Warned = new HashSet<string>();
@@ -24,20 +24,20 @@ namespace ClickableTerminal
             Settings.Init(Config);
             // A changed setting can change how items are grouped, so the grouping is worked out again
             Config.SettingChanged += (object sender, SettingChangedEventArgs args) => ItemCategories.ClearCache();
-            mlg.LogInfo("Plugin ClickableTerminal is loaded!");
+            Log.LogInfo("Plugin ClickableTerminal is loaded!");
             _harmony.PatchAll();
         }
 
         internal static void WarnOnce(string message)
         {
             if (Warned.Add(message))
-                mlg.LogWarning(message);
+                Log.LogWarning(message);
         }
 
         internal static void Debug(string message)
         {
             if (Settings.DebugLog != null && Settings.DebugLog.Value)
-                mlg.LogInfo("[Debug] " + message);
+                Log.LogInfo("[Debug] " + message);
         }
     }
 }

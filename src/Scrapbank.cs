@@ -164,7 +164,7 @@ internal static class ScrapBankPages {
         } catch (Exception exception) {
             storing = false;
             report = "Could not store: " + ((exception.InnerException ?? exception).Message);
-            Plugin.mlg.LogWarning("ScrapBank: " + report);
+            Plugin.Log.LogWarning("ScrapBank: " + report);
         }
 
         Redraw();

@@ -20,10 +20,10 @@ internal static class ScrollPatchFix {
             MethodInfo method = type != null ? AccessTools.Method(type, "GetTerminal") : null;
             if (method != null) {
                 harmony.Patch(method, prefix: new HarmonyMethod(typeof(ScrollPatchFix), nameof(HandOver)));
-                Plugin.mlg.LogInfo("Terminal Scroll Patch found: its terminal lookup now uses the one we already have.");
+                Plugin.Log.LogInfo("Terminal Scroll Patch found: its terminal lookup now uses the one we already have.");
             }
         } catch (Exception exception) {
-            Plugin.mlg.LogWarning("Could not speed up Terminal Scroll Patch: " + exception.Message);
+            Plugin.Log.LogWarning("Could not speed up Terminal Scroll Patch: " + exception.Message);
         }
     }
 

@@ -99,7 +99,7 @@ internal static class SelectableInteriorsPage {
         } catch (Exception exception) {
             if (!complained) {
                 complained = true;
-                Plugin.mlg.LogWarning($"Interiors: cannot read the mod's '{field}': {exception}");
+                Plugin.Log.LogWarning($"Interiors: cannot read the mod's '{field}': {exception}");
             }
 
             return null;

@@ -291,7 +291,7 @@ static class SellMyScrapPages
         }
         catch (Exception e)
         {
-            Plugin.mlg.LogWarning("SellMyScrap: could not sell from the list, using the mod's command instead: "
+            Plugin.Log.LogWarning("SellMyScrap: could not sell from the list, using the mod's command instead: "
                                  + (e.InnerException ?? e).Message);
             return false;
         }

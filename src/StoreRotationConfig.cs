@@ -52,7 +52,7 @@ static class StoreRotationCompat
         }
         catch (Exception e)
         {
-            Plugin.mlg.LogWarning("StoreRotationConfig: could not read its discounts: " + e.Message);
+            Plugin.Log.LogWarning("StoreRotationConfig: could not read its discounts: " + e.Message);
             looked = true;
             instance = null;
         }

@@ -18,8 +18,6 @@ internal static class WeatherForecast
 
 	internal static bool Available => Chainloader.PluginInfos.ContainsKey(Guid);
 
-	// ===== Reading it =====
-
 	/// <summary>
 	/// The forecast command's own answer, with the odds in per cent from WeatherRegistry's weights.
 	/// False when WeatherRegistry is not installed, or it is not what was asked.
